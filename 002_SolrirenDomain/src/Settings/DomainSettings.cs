@@ -1,0 +1,8 @@
+namespace Solriren.Domain.Settings;
+
+public class DomainSettings
+{
+    public DomainSettings()
+    {
+    }
+}
