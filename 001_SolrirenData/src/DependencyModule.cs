@@ -13,7 +13,7 @@ namespace Solriren.Data
     /// assembly for everything else.
     /// </summary>
     [UnitTestCoverageExcludeAttribute("Deferred")]
-    public class DependencyModule : Module
+    public class DependencyModule : Autofac.Module
     {
         public bool IsCloudApp { get; set; }
         public bool CloudSyncEnabled { get; set; }

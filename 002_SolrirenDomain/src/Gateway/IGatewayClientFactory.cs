@@ -1,4 +1,3 @@
-using Solriren.Config.Gateway;
 
 using Microsoft.Extensions.Logging;
 

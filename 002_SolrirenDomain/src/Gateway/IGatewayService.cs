@@ -1,7 +1,5 @@
-using Solriren.Config.Gateway;
 using Solriren.Domain.Gateway.Messages;
 using Solriren.Domain.Gateway.State;
-using Solriren.Shared.Models.Gateway;
 
 using System.Diagnostics.CodeAnalysis;
 

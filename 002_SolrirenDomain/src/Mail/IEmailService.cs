@@ -5,7 +5,6 @@ using Microsoft.Extensions.Options;
 
 using MimeKit;
 
-using Email = Solriren.Config.Mail.Email;
 
 using MailKit.Net.Smtp;
 

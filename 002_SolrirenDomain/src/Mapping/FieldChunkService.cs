@@ -9,7 +9,7 @@ using Solriren.Shared.Models;
 namespace Solriren.Domain.Mapping;
 
 [UnitTestCoverageExclude("Deferred")]
-public class FieldChunkService : IFieldChunkService
+public class FieldChunkService
 {
     private readonly IFieldChunkRepository fieldChunkRepository;
     private readonly ISpraySessionService spraySessionService;

@@ -1,5 +1,4 @@
 using Solriren.Data.Database.Repository;
-using Solriren.Domain.Common.Settings;
 using Solriren.Shared.Attributes;
 using Solriren.Shared.Models;
 using Solriren.Shared.Models.ShapeFile;
@@ -7,7 +6,6 @@ using Solriren.Web.Services;
 using Microsoft.Extensions.Options;
 using SixLabors.ImageSharp;
 using SixLabors.ImageSharp.Advanced;
-using SixLabors.ImageSharp.Drawing.Processing;
 using SixLabors.ImageSharp.PixelFormats;
 using SixLabors.ImageSharp.Processing;
 using System;

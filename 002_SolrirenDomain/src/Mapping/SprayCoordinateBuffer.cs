@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using Solriren.Data.Database.Repository;
-using Solriren.Domain.Common.Settings;
 using Solriren.Shared.Attributes;
 using Solriren.Shared.Models;
 using Microsoft.Extensions.Options;

@@ -7,7 +7,6 @@ namespace Solriren.Domain.Mapping
     using Solriren.Shared.Models;
     using Solriren.Shared.Models.Mapping.Boundaries;
     using Solriren.Shared.Settings;
-    using Solriren.Shared.SpraySessions;
     using Microsoft.Extensions.Options;
     using System;
     using System.Collections.Generic;

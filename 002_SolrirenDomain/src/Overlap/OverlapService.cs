@@ -318,7 +318,7 @@ public class OverlapService : IOverlapService, IGatewaySubscriber, IDisposable
 	private Dictionary<(int, int), SprayCoordinate> GetSprayCoordinates()
 	{
 		Dictionary<(int, int), SprayCoordinate> sprayCoordinateData = new Dictionary<(int, int), SprayCoordinate>();
-		double? maxPrescriptionRate = prescriptionMap?.Regions.Max((Region r) => r.Value);
+		double? maxPrescriptionRate = prescriptionMap?.Regions.Max((Solriren.Shared.Models.Mapping.Boundaries.Region r) => r.Value);
 		for (int x = 0; x < state.NozzleMax; x++)
 		{
 			if (state.NozzleAADutyCycle[x] == 0)

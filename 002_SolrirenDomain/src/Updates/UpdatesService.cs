@@ -19,7 +19,7 @@ public class UpdatesService: IUpdatesService
 {
     public event UpdateEvents.DownloadProgress DownloadProgress;
 
-    private ILogger logger;
+    private Microsoft.Extensions.Logging.ILogger logger;
         
     private SystemUpdateSettings settings;
 

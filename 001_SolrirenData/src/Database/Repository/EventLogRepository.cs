@@ -1,5 +1,3 @@
-using Solriren.Data.Database.Exceptions;
-using Solriren.Shared.Abstractions;
 using Solriren.Shared.Attributes;
 using Solriren.Shared.Models;
 using MongoDB.Bson;

@@ -1,4 +1,3 @@
-using Solriren.Shared.Abstractions;
 using Solriren.Shared.Attributes;
 using Solriren.Shared.Models;
 using MongoDB.Bson;

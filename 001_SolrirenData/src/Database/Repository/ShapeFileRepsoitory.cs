@@ -1,5 +1,4 @@
 using System.Threading.Tasks;
-using Solriren.Shared.Abstractions;
 using Solriren.Shared.Attributes;
 using Solriren.Shared.Models.ShapeFile;
 using MongoDB.Driver;

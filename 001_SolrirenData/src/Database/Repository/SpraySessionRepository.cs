@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using Solriren.Shared.Abstractions;
 using Solriren.Shared.Attributes;
 using Solriren.Shared.Models;
 using Solriren.Shared.Models.Mapping;

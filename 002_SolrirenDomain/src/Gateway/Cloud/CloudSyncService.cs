@@ -85,7 +85,7 @@ namespace Solriren.Domain.Gateway.Cloud
                 // call without explicit settings is affected too.
                 JsonConvert.DefaultSettings = () => new JsonSerializerSettings
                 {
-                    Formatting = Formatting.Indented,
+                    Formatting = Newtonsoft.Json.Formatting.Indented,
                     ContractResolver = new DefaultContractResolver
                     {
                         NamingStrategy = new DefaultNamingStrategy()

@@ -2,12 +2,11 @@ using Solriren.Data.Database.Repository;
 using Solriren.Domain.Gateway;
 using Solriren.Domain.Gateway.State;
 using Solriren.Shared.Attributes;
-using Solriren.Shared.Mapping.Boundaries;
 using Solriren.Shared.Models;
 using Solriren.Shared.Models.Mapping.Boundaries;
 using Microsoft.Extensions.Options;
 
-namespace Solriren.Domain.Mapping.Boundary;
+namespace Solriren.Domain.Mapping.Boundary; using Region = Solriren.Shared.Models.Mapping.Boundaries.Region;
 
 [UnitTestCoverageExcludeAttribute("Deffered for expediency")]
 public class BoundaryMapRecorderService : IBoundaryMapRecorderService

@@ -3,7 +3,6 @@ using Solriren.Domain.Mapping.Prescription;
 using Solriren.Shared.Attributes;
 using Solriren.Shared.Extensions;
 using Solriren.Shared.Helpers;
-using Solriren.Shared.Mapping.Boundaries;
 using Solriren.Shared.Models.Mapping.Boundaries;
 
 namespace Solriren.Domain.Mapping.Boundary;

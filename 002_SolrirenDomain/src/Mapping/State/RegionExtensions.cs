@@ -15,7 +15,7 @@ namespace Solriren.Domain.Mapping.State
         public static Region Resolution(this Region region, int resolution)
         {
             var filteredCoordinates = region.Coordinates
-                .Where(c => (c.Key.x % resolution) == 0 && (c.Key.y % resolution) == 0)
+                .Where(c => (c.Key.Item1 % resolution) == 0 && (c.Key.Item2 % resolution) == 0)
                 .ToDictionary(c => c.Key, c => c.Value);
 
             region.Coordinates = new ConcurrentDictionary<(int x, int y), SprayData>(filteredCoordinates);

@@ -1,0 +1,8 @@
+namespace Solriren.Web;
+
+public class Program
+{
+    public static void Main(string[] args)
+    {
+    }
+}
