@@ -8,11 +8,13 @@ using Solriren.Domain.Gateway.Messages;
 namespace Solriren.Tests;
 
 /// <summary>
-/// A UDP socket in the place of the gateway hub, with a GatewayService linked to it.
+/// A UDP socket in the place of the gateway hub, with the settings of a GatewayService linked to
+/// it and, when asked for, that service.
 /// </summary>
 public sealed class HubSocket : IDisposable
 {
     private readonly UdpClient udp = new(new IPEndPoint(IPAddress.Loopback, 0));
+    private GatewayService service;
 
     public HubSocket(byte maxBroadcastRequests = 4)
     {
@@ -23,12 +25,17 @@ public sealed class HubSocket : IDisposable
             SubscriptionInterval = 100,
             MaxBroadcastRequests = maxBroadcastRequests,
         };
-        Service = new GatewayService(Options.Create(Settings), new GatewayClientFactory(), NullLogger<GatewayClient>.Instance);
     }
 
     public GatewayServiceSettings Settings { get; }
 
-    public GatewayService Service { get; }
+    public GatewayService Service => service ??= new GatewayService(Options.Create(Settings), new GatewayClientFactory(), NullLogger<GatewayClient>.Instance);
+
+    public string[] ProgramSettings => new[]
+    {
+        $"--GatewayServiceSettings:LocalEndPoint={Settings.LocalEndPoint}",
+        $"--GatewayServiceSettings:RemoteEndPoint={Settings.RemoteEndPoint}",
+    };
 
     public static int FreePort()
     {

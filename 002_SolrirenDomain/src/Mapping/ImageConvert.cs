@@ -126,8 +126,9 @@ public static class ImageConvert
             var g = bytes[i + 1];
             var b = bytes[i + 2];
             var a = bytes[i + 3];
-            var av = a / 255d;
-            int state = StateFromColor(r, g, b);
+            // Merged tiles hold the state in alpha and the percentage of the target rate in blue.
+            var av = b / 100d;
+            int state = a;
             if (state > 0)
             {
                 var X = (i / 4) / (width / resolution) * resolution + xoffset;
@@ -216,13 +217,13 @@ public static class ImageConvert
             int state = coord.Data.State;
             // Target rate is stored in tenths as 16 bits; the cast wraps values above 655350.
             byte[] rate = BitConverter.GetBytes((UInt16)(coord.Data.TargetRate / 10d));
-            bytesArray[imgPos] = System.Convert.ToByte(state);
+            bytesArray[imgPos] = rate[0];
             bytesArray[imgPos + 1] = rate[1];
-            bytesArray[imgPos + 2] = rate[0];
-            // Alpha is value over target rate as a percentage, e.g. 80 of 100 gives 80; ratios
-            // above 2.55 are held at 255.
+            // Blue is value over target rate as a percentage, e.g. 80 of 100 gives 80; ratios
+            // above 2.55 are held at 255. Alpha holds the state.
             byte d = (byte)(coord.Data.Value / coord.Data.TargetRate > 2.55d ? 255d : (coord.Data.Value / coord.Data.TargetRate) * 100);
-            bytesArray[imgPos + 3] = d;
+            bytesArray[imgPos + 2] = d;
+            bytesArray[imgPos + 3] = System.Convert.ToByte(state);
         }
 
         image = Image.LoadPixelData<Rgba32>(bytesArray, upwidth, upheight);
