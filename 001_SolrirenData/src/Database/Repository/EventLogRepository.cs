@@ -42,8 +42,8 @@ namespace Solriren.Data.Database.Repository
         }
 
         /// <summary>
-        /// A null filter matches every event. Each sort in the list is handed to Sort in order;
-        /// skip and limit page the result.
+        /// A null filter matches every event. The sorts are combined, the first with the highest
+        /// priority; skip and limit page the result.
         /// </summary>
         public async Task<List<LogEvent>> Find(List<SortDefinition<LogEvent>> logEventSorts, FilterDefinition<LogEvent> filter, int skip, int limit)
         {
@@ -56,10 +56,7 @@ namespace Solriren.Data.Database.Repository
             {
                 query = logEventCollection.Find(filter);
             }
-            foreach (var sort in logEventSorts)
-            {
-                query.Sort(sort);
-            }
+            query.Sort(Builders<LogEvent>.Sort.Combine(logEventSorts));
             return await query.Skip(skip).Limit(limit).ToListAsync();
         }
 
