@@ -1,9 +1,12 @@
 using Microsoft.AspNetCore.Builder;
 using Microsoft.Extensions.DependencyInjection;
+using Solriren.Data.Database.Repository;
 using Solriren.Domain.Gateway.Messages;
 using Solriren.Domain.Gateway.State;
 using Solriren.Domain.Mapping;
+using Solriren.Domain.Overlap;
 using Solriren.Shared.Models;
+using Solriren.Shared.Models.Mapping.Boundaries;
 using Xunit;
 
 namespace Solriren.Tests;
@@ -45,13 +48,64 @@ public class OverlapTests
             await buffer.FlushFieldChunk(key, session.FieldChunkSize, session.FieldChunkSize, session.MinimumResolution);
         }
 
+        var overlap = await FirstOverlapWrite(app, hub);
+
+        Assert.Equal(0b10u, overlap.Delta[772]);
+    }
+
+    [Fact]
+    public async Task NozzleOutsideTheBoundaryIsSwitchedOff()
+    {
+        using var hub = new HubSocket();
+        await using var app = mongo.CreateProgram(hub.ProgramSettings);
+        app.Services.GetRequiredService<IOverlapService>();
+        var square = new List<Coordinate> { new() { X = 0, Y = -10000 }, new() { X = 0, Y = 10000 }, new() { X = 20000, Y = 10000 }, new() { X = 20000, Y = -10000 }, new() { X = 0, Y = -10000 } };
+        var map = new BoundaryMap { Path = "east", Name = "east", OriginPoint = new Coordinate() };
+        map.Regions.Add(new Solriren.Shared.Models.Mapping.Boundaries.Region { Boundary = new ShapePath(square), SprayType = 2 });
+        await app.Services.GetRequiredService<IBoundaryMapRepository>().UpsertBoundaryMap(map);
+        var sessions = app.Services.GetRequiredService<ISpraySessionService>();
+        sessions.GetCurrentSpraySession();
+        sessions.BoundaryUpdated += (_, _) => Task.CompletedTask;
+        await sessions.SetBoundaryMaps(new[] { "east" }, "east");
+
+        var overlap = await FirstOverlapWrite(app, hub);
+
+        Assert.Equal(0b10u, overlap.Delta[772]);
+    }
+
+    [Fact]
+    public async Task PrescriptionModeSendsTheRatesOfTheMap()
+    {
+        var directory = Directory.CreateTempSubdirectory("solriren-rates").FullName;
+        using var hub = new HubSocket();
+        await using var app = mongo.CreateProgram(hub.ProgramSettings);
+        app.Services.GetRequiredService<IOverlapService>();
+        app.Services.GetRequiredService<ISpraySessionService>().GetCurrentSpraySession();
+        await app.Services.GetRequiredService<ISpraySessionService>().SetPrescriptionMap(MapFileTests.SquareAroundOrigin(directory));
+
+        var overlap = await FirstOverlapWrite(app, hub, new() { { 118, (byte)2 } });
+        Directory.Delete(directory, true);
+
+        Assert.Equal(0b11u, overlap.Delta[772]);
+        Assert.Equal((uint)(42.5 * 3785.41 * 2.47105), overlap.Delta[1108]);
+        Assert.Equal(overlap.Delta[1108], overlap.Delta[1108 + 71]);
+    }
+
+    /// <summary>
+    /// Starts the program and answers its broadcasts as the hub would, with the two nozzles and the
+    /// given values, until the overlap cycle writes its first nozzle bits.
+    /// </summary>
+    public static async Task<GatewayWriteRequest> FirstOverlapWrite(WebApplication app, HubSocket hub, Dictionary<GatewayTag, object> values = null)
+    {
         await app.StartAsync();
         using var stop = new CancellationTokenSource(TimeSpan.FromSeconds(20));
         var responses = Task.Run(async () =>
         {
             for (var speed = 1; !stop.IsCancellationRequested; speed++)
             {
-                await hub.SendAsync(TwoNozzles(speed));
+                var response = TwoNozzles(speed);
+                values?.ToList().ForEach(v => response[v.Key] = v.Value);
+                await hub.SendAsync(response);
                 await Task.Delay(50);
             }
         });
@@ -65,7 +119,6 @@ public class OverlapTests
         stop.Cancel();
         await responses;
         await app.StopAsync();
-
-        Assert.Equal(0b10u, overlap.Delta[772]);
+        return overlap;
     }
 }

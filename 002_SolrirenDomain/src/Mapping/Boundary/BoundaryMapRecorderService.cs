@@ -196,7 +196,7 @@ public class BoundaryMapRecorderService : IBoundaryMapRecorderService
 
         boundaryMap.Regions.Add(region);
 
-        repository.UpsertBoundaryMap(boundaryMap);
+        repository.UpsertBoundaryMap(boundaryMap).Wait();
 
         // Reset for a new recording
         this.boundary = new List<(double x, double y)>();
