@@ -31,7 +31,7 @@ namespace Solriren.Data
             // the cloud context is registered.
             if (CloudSyncEnabled)
             {
-                builder.RegisterType<MongoCloudSyncSubscriber>().AsImplementedInterfaces();
+                builder.RegisterType<MongoCloudSyncSubscriber>().AsImplementedInterfaces().SingleInstance();
                 builder.RegisterType<MongoDbContext>().AsImplementedInterfaces();
             }
             else

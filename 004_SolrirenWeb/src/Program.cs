@@ -52,11 +52,16 @@ public class Program
         // Tuples, such as recorded boundary points, are serialised by their fields.
         builder.Services.AddSignalR().AddJsonProtocol(o => o.PayloadSerializerOptions.IncludeFields = true);
         builder.Services.AddHostedService<SprayerWorker>();
+        var dataModule = config.GetSection(nameof(DependencyModule)).Get<DependencyModule>() ?? new DependencyModule();
+        if (dataModule.CloudSyncEnabled)
+        {
+            builder.Services.AddHostedService<CloudSyncJob>();
+        }
 
         builder.Host.UseServiceProviderFactory(new AutofacServiceProviderFactory());
         builder.Host.ConfigureContainer<ContainerBuilder>(container =>
         {
-            container.RegisterModule(config.GetSection(nameof(DependencyModule)).Get<DependencyModule>() ?? new DependencyModule());
+            container.RegisterModule(dataModule);
             container.RegisterType<GatewayClientFactory>().As<IGatewayClientFactory>().SingleInstance();
             container.RegisterType<GatewayService>().As<IGatewayService>().SingleInstance();
             container.RegisterType<SpraySessionService>().As<ISpraySessionService>().SingleInstance();

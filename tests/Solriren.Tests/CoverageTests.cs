@@ -34,10 +34,7 @@ public class CoverageTests
         };
 
         await mapping.ApplyUpdate(new MapCoordinateMessage(location, sprayed, null, null));
-        while (buffer.FieldChunkDictionary.Count < 2)
-        {
-            await Task.Delay(20);
-        }
+        await Eventually.True(() => Task.FromResult(buffer.FieldChunkDictionary.Count == 2));
 
         foreach (var key in buffer.FieldChunkDictionary.Keys)
         {

@@ -46,10 +46,7 @@ public class EventLogTests : IDisposable
 
         await hub.SendAsync(new() { { 786, 1u << 11 }, { 790, 1u << 16 }, { 755, 70000 }, { 754, 1000 } });
         await gateway.ReceiveAsync();
-        while (await log.CountDocumentsAsync(FilterDefinition<LogEvent>.Empty) < 2)
-        {
-            await Task.Delay(20);
-        }
+        await Eventually.True(async () => await log.CountDocumentsAsync(FilterDefinition<LogEvent>.Empty) == 2);
 
         var errors = eventLog.GetErrorState().Errors;
         var events = await eventLog.Find(new(), null, 0, 10);

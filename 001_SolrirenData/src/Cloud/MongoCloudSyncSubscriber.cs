@@ -76,7 +76,8 @@ public class MongoCloudSyncSubscriber : IEventSubscriber, IMongoCloudSyncSubscri
             foreach (BsonValue row in updates)
             {
                 // The id is taken from the filter "q" first, falling back to the update document
-                // "u".
+                // "u". Documents whose id is not an ObjectId, such as boundary groups, are not
+                // batched.
                 row.AsBsonDocument.TryGetValue("q",out var qValue);
                 qValue.AsBsonDocument.TryGetValue("_id", out var id);
                 if (id == null)
@@ -84,7 +85,7 @@ public class MongoCloudSyncSubscriber : IEventSubscriber, IMongoCloudSyncSubscri
                     row.AsBsonDocument.TryGetValue("u", out var uValue);
                     uValue.AsBsonDocument.TryGetValue("_id", out id);
                 }
-                if (id != null)
+                if (id != null && id.IsObjectId)
                 {
                     SyncBatchChanged?.Invoke(this, new SyncBatchChangedArgs(id.AsObjectId, cmdStart.Command["update"].AsString));
                 }
@@ -119,7 +120,7 @@ public class MongoCloudSyncSubscriber : IEventSubscriber, IMongoCloudSyncSubscri
         {
             BsonArray rows = value.AsBsonArray;
             var id = rows.Values.FirstOrDefault();
-            if (id != null && id.IsBsonDocument)
+            if (id != null && id.IsBsonDocument && id["_id"].IsObjectId)
             {
                 id.AsBsonDocument.TryGetValue("_id",out var val);
                 // The indexer throws if no name was recorded for this request id.
