@@ -70,20 +70,20 @@ public class GatewayServiceTests : IDisposable
     [Fact]
     public async Task ArrayedPropertiesAskForEachNozzleAndExtraPrioritiesAreNotSent()
     {
-        using var hub = new HubSocket(maxBroadcastRequests: 1);
-        hub.Service.GetState().NozzleMax = 3;
-        hub.Service.Subscribe(new Subscriber(), new[] { "NozzleLocY" });
-        hub.Service.Subscribe("client", new[] { "HubCoreBits" }, "errors", 2);
+        using var limited = new HubSocket(maxBroadcastRequests: 1);
+        limited.Service.GetState().NozzleMax = 3;
+        limited.Service.Subscribe(new Subscriber(), new[] { "NozzleLocY" });
+        limited.Service.Subscribe("client", new[] { "HubCoreBits" }, "errors", 2);
         var exceeded = new List<GatewayBroadcastRequestDebug>();
-        hub.Service.BroadcastMaxExceeded += (_, requests) => exceeded.AddRange(requests);
+        limited.Service.BroadcastMaxExceeded += (_, requests) => exceeded.AddRange(requests);
 
-        await hub.Service.UpdateSubscriptions();
-        await hub.ReceiveAsync();
-        var broadcast = Assert.IsType<GatewayBroadcastRequest>(await hub.ReceiveAsync());
+        await limited.Service.UpdateSubscriptions();
+        await limited.ReceiveAsync();
+        var broadcast = Assert.IsType<GatewayBroadcastRequest>(await limited.ReceiveAsync());
 
         Assert.Equal(new ushort[] { 1051, 1122, 1193 }, broadcast.Tags.Select(t => t.Id));
         Assert.Equal("HubCoreBits", exceeded.Single().Tags.Single().PropName);
-        Assert.Single(hub.Service.GetActiveBroadcastRequests());
+        Assert.Single(limited.Service.GetActiveBroadcastRequests());
     }
 
     private class Subscriber : IGatewaySubscriber
