@@ -44,7 +44,7 @@ public class GatewayServiceTests : IDisposable
     }
 
     [Fact]
-    public async Task DeltaGoesOutAsAWriteOfTheChangedTags()
+    public async Task DeltaGoesOutAsAWriteOfAllItsTags()
     {
         await hub.Service.SendAsync(new GatewayStateDelta(new Dictionary<string, object> { { "OverlapApply0", 5u } }));
         var first = Assert.IsType<GatewayWriteRequest>(await hub.ReceiveAsync());
@@ -53,7 +53,7 @@ public class GatewayServiceTests : IDisposable
         var second = Assert.IsType<GatewayWriteRequest>(await hub.ReceiveAsync());
 
         Assert.Equal(5u, first.Delta[772]);
-        Assert.Equal(new ushort[] { 773 }, second.Delta.Keys.Select(t => t.Id));
+        Assert.Equal(new ushort[] { 772, 773 }, second.Delta.Keys.Select(t => t.Id).Order());
         Assert.Equal(5u, hub.Service.GetState().OverlapApply0);
     }
 

@@ -111,14 +111,16 @@ namespace Solriren.Domain.Gateway
         }
 
         /// <summary>
-        /// Writes the delta into the state and sends the tags whose values changed to the hub.
+        /// Writes the delta into the state and sends all of its tags to the hub as one write, even
+        /// those the state already held; an empty delta sends nothing.
         /// </summary>
         public async Task SendAsync(GatewayStateDelta delta)
         {
-            var changes = state.Apply(delta);
-            if (changes.Count > 0)
+            state.Apply(delta);
+            var tags = state.GetGatewayMessageDelta(delta);
+            if (tags.Count > 0)
             {
-                await client.SendAsync(new GatewayWriteRequest(changes));
+                await client.SendAsync(new GatewayWriteRequest(tags));
             }
         }
 
