@@ -2,6 +2,7 @@ using Microsoft.AspNetCore.Builder;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Hosting;
 using MongoDB.Driver;
+using Solriren.Data.Cloud;
 using Solriren.Data.Database;
 using Solriren.Data.Database.Repository;
 using Solriren.Domain.Mapping;
@@ -52,7 +53,7 @@ public class CloudSyncTests
     }
 
     [Fact]
-    public async Task BatchStaysQueuedWhileTheCloudCannotBeReachedAndGroupsAreNotQueued()
+    public async Task BatchStaysQueuedWhileTheCloudCannotBeReachedAndGroupsAndDeletesAreNotQueued()
     {
         using var hub = new HubSocket();
         await using var app = CreateProgram(hub, $"http://127.0.0.1:{HubSocket.FreePort()}");
@@ -60,10 +61,18 @@ public class CloudSyncTests
         var client = app.Services.GetRequiredService<ICloudClient>();
         app.Services.GetRequiredService<ISpraySessionService>().GetCurrentSpraySession();
         var batch = await QueuedBatch(app);
+        var changes = new List<SyncBatchChangedArgs>();
+        app.Services.GetRequiredService<IMongoCloudSyncSubscriber>().SyncBatchChanged += (_, change) =>
+        {
+            changes.Add(change);
+            return Task.CompletedTask;
+        };
         await app.Services.GetRequiredService<ISpraySessionRepository>().UpsertBoundaryGroup(new BoundaryGroup { Id = "farm", Name = "farm" });
+        await app.Services.GetRequiredService<IMongoDbContext>().GetDatabase().GetCollection<BoundaryGroup>("BoundaryGroups").FindOneAndDeleteAsync(g => g.Id == "farm");
 
         await job.SyncAsync();
 
+        Assert.Empty(changes);
         Assert.False(client.CanSync);
         Assert.Equal(batch.Id, (await Batches(app).Find(FilterDefinition<CloudSyncBatch>.Empty).SingleAsync()).Id);
     }

@@ -87,4 +87,20 @@ public class EventLogTests : IDisposable
         Assert.Equal(new[] { ("Error", 2), ("Warning", 3) }, events.Select(e => (e.Level, e.Timestamp.Minute)));
         Assert.Equal(2, warnings);
     }
+
+    [Fact]
+    public async Task EventsAlreadyMarkedSyncedAreMarkedAgainWithTheRest()
+    {
+        var repository = app.Services.GetRequiredService<IEventLogRepository>();
+        var events = new[] { new LogEvent { Id = MongoDB.Bson.ObjectId.GenerateNewId() }, new LogEvent { Id = MongoDB.Bson.ObjectId.GenerateNewId() } };
+        events[0].Properties["Synced"] = true;
+        foreach (var logEvent in events)
+        {
+            await repository.UpsertLogEvent(logEvent);
+        }
+
+        repository.SetLogEventsAsSynced(events);
+
+        await Eventually.True(async () => await log.CountDocumentsAsync(Builders<LogEvent>.Filter.Eq("Properties.Synced", true)) == 2);
+    }
 }

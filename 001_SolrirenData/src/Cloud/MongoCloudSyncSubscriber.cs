@@ -137,10 +137,10 @@ public class MongoCloudSyncSubscriber : IEventSubscriber, IMongoCloudSyncSubscri
         {
             // Goes through JSON so that BsonIgnoreExtraElements lets unknown fields pass.
             var lastError = BsonSerializer.Deserialize<LastErrorObject>(lastErrorObject.ToJson());
-            if (!lastError.UpdatedExisting)
+            if (!lastError.UpdatedExisting && lastError.UpsertedId != ObjectId.Empty)
             {
-                // updatedExisting false means an upsert created the document, so its id comes from
-                // "upserted".
+                // An upsert created the document, so its id comes from "upserted". A modify that
+                // matched nothing, or a delete, has neither flag and raises no event.
                 this.SyncBatchChanged?.Invoke(this, new SyncBatchChangedArgs(lastError.UpsertedId, currentRequestIdType[cmd.RequestId]));
             }
             else if (lastError.UpdatedExisting)

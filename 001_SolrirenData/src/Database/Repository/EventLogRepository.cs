@@ -81,9 +81,7 @@ namespace Solriren.Data.Database.Repository
         {
             foreach(var logEvent in logEvents)
             {
-                // Dictionary-style Add throws if the key already exists, so an event already
-                // marked synced stops the loop there.
-                logEvent.Properties.Add("Synced", true);
+                logEvent.Properties["Synced"] = true;
                 await logEventCollection.ReplaceOneAsync(FilterById(logEvent.Id), logEvent);
             }
         }
