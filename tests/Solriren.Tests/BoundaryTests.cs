@@ -79,6 +79,10 @@ public class BoundaryTests : IDisposable
         boundaries.UpdateABoundary("north-field", 1, true, group);
         Assert.Equal(0f, (await NextWrite()).Delta[443]);
         Assert.Empty(boundaries.GetCurrentBoundaryMapRegions().Regions);
+
+        boundaries.UpdateABoundary("north-field", 2, false, group);
+        Assert.Equal(areas.Delta[443], (await NextWrite()).Delta[443]);
+        Assert.Equal(new[] { "north-field" }, group.Paths);
     }
 
     [Fact]

@@ -5,6 +5,7 @@ using MongoDB.Driver;
 using Solriren.Data.Cloud;
 using Solriren.Data.Database;
 using Solriren.Data.Database.Repository;
+using Solriren.Domain.Gateway.Cloud;
 using Solriren.Domain.Mapping;
 using Solriren.Shared.Models;
 using Solriren.Shared.Models.Mapping.Boundaries;
@@ -32,6 +33,7 @@ public class CloudSyncTests
             $"--MongoDbOptions:ConnectionString=mongodb://127.0.0.1:{mongo.Port}", $"--MongoDbOptions:Database={cloudDatabase}", "--Urls=http://127.0.0.1:0",
         });
         await cloud.StartAsync();
+        await cloud.Services.GetRequiredService<ICloudSyncService>().InsertMany(new List<LogEvent>());
         using var hub = new HubSocket();
         await using var app = CreateProgram(hub, cloud.Urls.Single());
         var job = app.Services.GetServices<IHostedService>().OfType<CloudSyncJob>().Single();

@@ -44,9 +44,9 @@ public class EventLogTests : IDisposable
         var gateway = app.Services.GetRequiredService<IGatewayService>();
         var session = app.Services.GetRequiredService<ISpraySessionService>().GetCurrentSpraySession();
 
-        await hub.SendAsync(new() { { 786, 1u << 11 }, { 790, 1u << 16 }, { 755, 70000 }, { 754, 1000 } });
+        await hub.SendAsync(new() { { 786, 1u << 11 }, { 788, 1u << 7 }, { 790, 1u << 16 }, { 755, 70000 }, { 754, 1000 } });
         await gateway.ReceiveAsync();
-        await Eventually.True(async () => await log.CountDocumentsAsync(FilterDefinition<LogEvent>.Empty) == 2);
+        await Eventually.True(async () => await log.CountDocumentsAsync(FilterDefinition<LogEvent>.Empty) == 3);
 
         var errors = eventLog.GetErrorState().Errors;
         var events = await eventLog.Find(new(), null, 0, 10);
@@ -56,18 +56,18 @@ public class EventLogTests : IDisposable
         await hub.SendAsync(new() { { 786, 0u } });
         await gateway.ReceiveAsync();
 
-        Assert.Equal(new[] { "CORE_FLASH_WR", "SENS_PRESS1_LOW" }, errors.Keys.Order());
+        Assert.Equal(new[] { "CORE_FLASH_WR", "DROP_PWR_SHORT7", "SENS_PRESS1_LOW" }, errors.Keys.Order());
         Assert.Equal("Flash write failed", errors["CORE_FLASH_WR"].Description);
         Assert.Equal((70000, 1000), (errors["CORE_FLASH_WR"].Position.X, errors["CORE_FLASH_WR"].Position.Y));
-        Assert.Equal(2, raised.Count);
+        Assert.Equal(3, raised.Count);
         Assert.Equal(session.SpraySessionId, stored.Properties["SpraySessionId"]);
         Assert.Equal("64000 0", stored.Properties["ZoneKey"]);
         Assert.Equal("System", stored.Properties["ErrorType"]);
-        Assert.Equal(2, zoneErrors.Count);
+        Assert.Equal(3, zoneErrors.Count);
         Assert.Empty(await eventLog.GetFieldChunkSystemErrors("0 0", session.SpraySessionId));
         Assert.Equal(ErrorType.System, closest.SystemError.ErrorType);
-        Assert.Equal(new[] { "SENS_PRESS1_LOW" }, eventLog.GetErrorState().Errors.Keys);
-        Assert.Equal(2, await log.CountDocumentsAsync(FilterDefinition<LogEvent>.Empty));
+        Assert.Equal(new[] { "DROP_PWR_SHORT7", "SENS_PRESS1_LOW" }, eventLog.GetErrorState().Errors.Keys.Order());
+        Assert.Equal(3, await log.CountDocumentsAsync(FilterDefinition<LogEvent>.Empty));
     }
 
     [Fact]
@@ -86,6 +86,20 @@ public class EventLogTests : IDisposable
 
         Assert.Equal(new[] { ("Error", 2), ("Warning", 3) }, events.Select(e => (e.Level, e.Timestamp.Minute)));
         Assert.Equal(2, warnings);
+    }
+
+    [Fact]
+    public async Task LoggedErrorWithoutADescriptionIsStillAZoneError()
+    {
+        var properties = new Dictionary<string, object>
+        {
+            { "ErrorType", "System" }, { "ErrorCode", "CORE_FLASH_WR" }, { "FusionPositionEast", 70000 }, { "FusionPositionNorth", 1000 }, { "SpraySessionId", "1" }, { "ZoneKey", "64000 0" },
+        };
+        await app.Services.GetRequiredService<IEventLogRepository>().UpsertLogEvent(new LogEvent { Id = MongoDB.Bson.ObjectId.GenerateNewId(), Properties = properties });
+
+        var error = Assert.Single(await eventLog.GetFieldChunkSystemErrors("64000 0", "1"));
+
+        Assert.Equal(("CORE_FLASH_WR", null), (error.ErrorCode, error.Description));
     }
 
     [Fact]

@@ -9,7 +9,7 @@ public class GatewayCodecTests
     [Fact]
     public void WriteRequestSurvivesTheTripToBytesAndBack()
     {
-        var delta = new Dictionary<GatewayTag, object> { { 772, 5u }, { 754, -1234 } }.ToGatewayMessageDelta();
+        var delta = new Dictionary<GatewayTag, object> { { 772, 5u }, { 208, "" }, { 754, -1234 } }.ToGatewayMessageDelta();
 
         var bytes = new GatewayWriteRequest(delta).ToByteArray();
         var decoded = Assert.IsType<GatewayWriteRequest>(bytes.ToGatewayMessage<GatewayRequest>());
@@ -18,6 +18,7 @@ public class GatewayCodecTests
         Assert.Equal(bytes.Length, decoded.Header.Length);
         Assert.Equal(5u, decoded.Delta[772]);
         Assert.Equal(-1234, decoded.Delta[754]);
+        Assert.Equal("", decoded.Delta[208]);
     }
 
     [Fact]

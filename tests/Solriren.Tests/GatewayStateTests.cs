@@ -20,12 +20,15 @@ public class GatewayStateTests
         {
             { 754, 1234 },
             { (ushort)(1051 + (71 * 2)), 700 },
+            { (ushort)(1050 + 71), -300 },
         }.ToGatewayMessageDelta();
 
         var delta = state.Apply(message);
+        state.SetValue(new GatewayTag((ushort)(1050 + (71 * 2))), 400);
 
         Assert.Equal(1234, state.FusionPositionNorth);
         Assert.Equal(700, state.NozzleLocY[2]);
+        Assert.Equal(new short[] { 0, -300, 400 }, state.NozzleLocX.Take(3));
         Assert.Equal(1234, delta["FusionPositionNorth"]);
         Assert.Equal(700, ((object[])delta["NozzleLocY"])[2]);
     }

@@ -91,6 +91,38 @@ public class OverlapTests
         Assert.Equal(overlap.Delta[1108], overlap.Delta[1108 + 71]);
     }
 
+    [Fact]
+    public async Task FailingCyclesStillWaitTheirInterval()
+    {
+        using var hub = new HubSocket();
+        await using var app = mongo.CreateProgram(hub.ProgramSettings);
+        var overlap = app.Services.GetRequiredService<IOverlapService>();
+        app.Services.GetRequiredService<Solriren.Domain.Gateway.IGatewayService>().GetState().NozzleMax = 250;
+        for (var i = 0; i < 10; i++)
+        {
+            ((Solriren.Domain.Gateway.IGatewaySubscriber)overlap).ReceiveGatewayStateDelta(null);
+        }
+
+        var errors = new StringWriter();
+        var standardError = Console.Error;
+        Console.SetError(errors);
+        using var stop = new CancellationTokenSource(TimeSpan.FromSeconds(1));
+        await Task.Run(() => overlap.Run(stop.Token));
+        Console.SetError(standardError);
+
+        Assert.InRange(errors.ToString().Split('\n').Count(l => l.StartsWith("An overlap cycle failed")), 1, 20);
+    }
+
+    [Fact]
+    public void NozzleSpraysWhileAnyCheckPointIsUncovered()
+    {
+        var overlap = new OverlapState(new GatewayState(), new System.Collections.Hashtable(), false) { C = true, L = true, L2 = true, R = true, F = true, F2 = true, B = true, B2 = true };
+
+        Assert.True(overlap.CheckOverlap());
+        overlap.R2 = true;
+        Assert.False(overlap.CheckOverlap());
+    }
+
     /// <summary>
     /// Starts the program and answers its broadcasts as the hub would, with the two nozzles and the
     /// given values, until the overlap cycle writes its first nozzle bits.

@@ -52,4 +52,21 @@ public class SessionTests
         Assert.Equal(new[] { "Litres/Hectare" }, units);
         Assert.Equal(new[] { true }, ignore);
     }
+
+    [Fact]
+    public async Task SessionChangesNeedNoListenersAndAnUnknownIdKeepsTheSession()
+    {
+        using var hub = new HubSocket();
+        await using var app = mongo.CreateProgram(hub.ProgramSettings);
+        var sessions = app.Services.GetRequiredService<ISpraySessionService>();
+        var first = sessions.GetCurrentSpraySession();
+
+        await sessions.SetBoundaryMaps(new[] { "north-field" }, "farm");
+        await sessions.SetPrescriptionMap("rates.shp");
+        await sessions.SetCurrentSpraySession("unknown");
+
+        Assert.Equal(first.SpraySessionId, sessions.GetCurrentSpraySession().SpraySessionId);
+        Assert.Equal(new[] { "north-field" }, sessions.GetCurrentSpraySession().BoundaryMapPaths);
+        Assert.Equal("rates.shp", sessions.GetCurrentSpraySession().PrescriptionMapPath);
+    }
 }

@@ -24,7 +24,7 @@ namespace Solriren.Domain.Extensions
                 var error = new Error
                 {
                     ErrorCode = logEvent.Properties["ErrorCode"].ToString(),
-                    Description = logEvent.Properties["Description"].ToString(),
+                    Description = logEvent.Properties.TryGetValue("Description", out var description) ? description?.ToString() : null,
                     Position = new Position
                     {
                         X = int.Parse(logEvent.Properties["FusionPositionEast"].ToString()),

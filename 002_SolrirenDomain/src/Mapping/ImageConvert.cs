@@ -80,7 +80,7 @@ public static class ImageConvert
         }
 
         var coordinateMap = new Dictionary<(int, int), SprayData>();
-        Image<Rgba32> image = Image.Load<Rgba32>(data);
+        using Image<Rgba32> image = Image.Load<Rgba32>(data);
         var pixelArray = image.GetPixelMemoryGroup().ToArray()[0].Span;
         var bytes = MemoryMarshal.AsBytes(pixelArray).ToArray();
 
@@ -116,7 +116,7 @@ public static class ImageConvert
         }
 
         var coordinateMap = new List<SprayCoordinate>();
-        Image<Rgba32> image = Image.Load<Rgba32>(data);
+        using Image<Rgba32> image = Image.Load<Rgba32>(data);
         var pixelArray = image.GetPixelMemoryGroup().ToArray()[0].Span;
         var bytes = MemoryMarshal.AsBytes(pixelArray).ToArray();
 
@@ -156,7 +156,7 @@ public static class ImageConvert
 
         var coordinateMap = new Hashtable();
         HashSet<(int, int)> hashset = new HashSet<(int, int)>();
-        Image<Rgba32> image = Image.Load<Rgba32>(data);
+        using Image<Rgba32> image = Image.Load<Rgba32>(data);
         var pixelArray = image.GetPixelMemoryGroup().ToArray()[0].Span;
         var bytes = MemoryMarshal.AsBytes(pixelArray).ToArray();
 
@@ -193,7 +193,7 @@ public static class ImageConvert
         // starts at state 0.
         if (bytes == null || bytes.Length == 0)
         {
-            Image<Rgba32> b = Image.LoadPixelData<Rgba32>(new byte[upwidth * upheight * 4], upwidth, upheight);
+            using Image<Rgba32> b = Image.LoadPixelData<Rgba32>(new byte[upwidth * upheight * 4], upwidth, upheight);
             using (MemoryStream ms = new MemoryStream())
             {
                 b.SaveAsPng(ms);
@@ -226,6 +226,7 @@ public static class ImageConvert
             bytesArray[imgPos + 3] = System.Convert.ToByte(state);
         }
 
+        image.Dispose();
         image = Image.LoadPixelData<Rgba32>(bytesArray, upwidth, upheight);
         using (MemoryStream ms = new MemoryStream())
         {
@@ -233,6 +234,7 @@ public static class ImageConvert
             bytes = ms.ToArray();
         }
 
+        image.Dispose();
         return bytes;
     }
 

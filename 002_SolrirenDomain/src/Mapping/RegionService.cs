@@ -67,7 +67,7 @@ namespace Solriren.Domain.Mapping
 
             // Canvas holds one pixel per minimum-resolution cell, so a 512-unit wide box at
             // resolution 2 gives 256 pixels.
-            var combinedImages = new Image<Rgba32>(xWidth / minResolution, yWidth / minResolution);
+            using var combinedImages = new Image<Rgba32>(xWidth / minResolution, yWidth / minResolution);
 
             var zoneKeys = ZoneKeyCalculator.GetZoneKeysForRegion(fieldChunkSize, minX, miny, maxX, maxY);
 
@@ -92,9 +92,9 @@ namespace Solriren.Domain.Mapping
                     }
                     else
                     {
-                        // A chunk with no stored image is drawn from a zero-filled buffer, so it
+                        // A chunk with no stored image is drawn as a blank chunk-sized image, so it
                         // adds nothing visible to the canvas.
-                        fcImage = Image.LoadPixelData<Rgba32>(new byte[256 * 256], fieldChunkSize, fieldChunkSize);
+                        fcImage = new Image<Rgba32>(fieldChunkSize / minResolution, fieldChunkSize / minResolution);
                     }
 
                     // Offset from the origin in world units, divided by the resolution below to
@@ -105,6 +105,7 @@ namespace Solriren.Domain.Mapping
                     var drawPoint = new SixLabors.ImageSharp.Point(xPoint / minResolution, yPoint / minResolution);
 
                     combinedImages.Mutate(o => o.DrawImage(fcImage, drawPoint, 1f));
+                    fcImage.Dispose();
                 }
 
                 // The merged canvas is always shrunk or stretched to one chunk's pixel size,

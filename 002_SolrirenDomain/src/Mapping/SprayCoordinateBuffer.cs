@@ -144,7 +144,8 @@ namespace Solriren.Domain.Mapping
 
                 fc.LastUpdated = System.DateTime.UtcNow;
 
-                FieldChunkDictionary[fcKey] = fc;
+                // A call that loaded the same chunk meanwhile keeps its copy and its coordinates.
+                FieldChunkDictionary.TryAdd(fcKey, fc);
             }
 
             foreach (var group in zoneKeyLookup)

@@ -132,14 +132,11 @@ namespace Solriren.Domain.Mapping
             else
             {
                 var spraySessions = await this.repository.RetrieveSpraySessions(new[] { spraySessionId });
-                // An unknown id leaves the current session null, which the origin update below
-                // then dereferences.
-                this.currentSpraySession = spraySessions.SingleOrDefault();
+                // An unknown id keeps the current session.
+                this.currentSpraySession = spraySessions.SingleOrDefault() ?? this.GetCurrentSpraySession();
             }
 
-            // Awaiting a null-conditional invoke throws when there are no subscribers, so at least
-            // one handler must be attached.
-            await this.SpraySessionChanged?.Invoke(this, new SpraySessionChangedArgs(this.currentSpraySession));
+            await (this.SpraySessionChanged?.Invoke(this, new SpraySessionChangedArgs(this.currentSpraySession)) ?? Task.CompletedTask);
             await this.gatewayService.SetOriginPoint(this.currentSpraySession.GpsLatOrigin, this.currentSpraySession.GpsLongOrigin);
         }
 
@@ -170,23 +167,23 @@ namespace Solriren.Domain.Mapping
             // paths.
             await this.repository.FindAndReplaceSpraySessionAsync(this.currentSpraySession);
 
-            await this.SpraySessionBoundaryMapChanged?.Invoke(
+            await (this.SpraySessionBoundaryMapChanged?.Invoke(
                 this,
-                new SpraySessionChangedArgs(this.currentSpraySession));
+                new SpraySessionChangedArgs(this.currentSpraySession)) ?? Task.CompletedTask);
 
             if (!oldPaths.SequenceEqual(paths))
             {
-                await this.BoundaryUpdated?.Invoke(
+                await (this.BoundaryUpdated?.Invoke(
                     this,
-                    this.currentSpraySession.BoundaryMapPaths.ToArray());
+                    this.currentSpraySession.BoundaryMapPaths.ToArray()) ?? Task.CompletedTask);
             }
         }
 
         public async Task UpdateBoundaries(string[] paths)
         {
-            this.BoundaryUpdated?.Invoke(
+            await (this.BoundaryUpdated?.Invoke(
                 this,
-                paths.ToArray());
+                paths.ToArray()) ?? Task.CompletedTask);
         }
         public async Task SetPrescriptionMap(string path)
         {
@@ -195,7 +192,7 @@ namespace Solriren.Domain.Mapping
                 this.currentSpraySession.Id,
                 this.currentSpraySession.PrescriptionMapPath);
 
-            await this.SpraySessionPrescriptionMapChanged?.Invoke(this, new SpraySessionChangedArgs(this.currentSpraySession));
+            await (this.SpraySessionPrescriptionMapChanged?.Invoke(this, new SpraySessionChangedArgs(this.currentSpraySession)) ?? Task.CompletedTask);
         }
 
         /// <summary>

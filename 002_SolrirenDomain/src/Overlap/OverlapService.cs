@@ -175,9 +175,10 @@ public class OverlapService : IOverlapService, IGatewaySubscriber, IDisposable
 				// longer than the interval gives a delay of 0.
 				await Task.Delay((int)Math.Max(0L, maxCycleTime - cycleTime));
 			}
-			catch (Exception)
+			catch (Exception e)
 			{
-				Console.Error.WriteLine("An overlap cycle failed.");
+				Console.Error.WriteLine("An overlap cycle failed: " + e.Message);
+				await Task.Delay(maxCycleTime);
 			}
 		}
 		// Resets the startup count so a later Run call waits for fresh gateway messages again.

@@ -85,7 +85,7 @@ public class OverlapState
 	{
 		if (side && fwd && bwd)
 		{
-			return !(C && L && L2 && R && F && F2 && B) || !B2;
+			return !(C && L && L2 && R && R2 && F && F2 && B) || !B2;
 		}
 		if (side && fwd && !bwd)
 		{
@@ -132,8 +132,8 @@ public class OverlapState
 
 	public (int X, int Y) TranslatePoint((int X, int Y) nozzleLocation, (double X, double Y) directionVector, int distance, int resolution)
 	{
-		// The direction components are crossed, so the point moves perpendicular to the vector,
-		// which is the sideward offset from the nozzle.
+		// The vector is (northing, easting), so its components are crossed onto (X east, Y north)
+		// and the point moves along the vector; callers pass the sideward vectors themselves.
 		double xSign = (double)distance * directionVector.Y;
 		double ySign = (double)distance * directionVector.X;
 		int X = (int)((double)nozzleLocation.X + xSign);

@@ -102,7 +102,10 @@ namespace Solriren.Domain.Gateway.Cloud
                 bsonDocs.Add(BsonSerializer.Deserialize<BsonDocument>(jsonDoc));
             }
 
-            await col.InsertManyAsync(bsonDocs);
+            if (bsonDocs.Count > 0)
+            {
+                await col.InsertManyAsync(bsonDocs);
+            }
         }
     }
 }

@@ -216,7 +216,7 @@ namespace Solriren.Domain.Gateway.Messages
             {
                 // if the header string has less than 5 parts, something went wrong or a
                 // configuration changed
-                if (headerString.Length != 2 && headerString[0] != "Time(ms)")
+                if (headerString.Length != 2 || headerString[0] != "Time(ms)")
                 {
                     Log.Logger.Error("Header should have 5 parts seperated by comma MsgID, Type, Length, TimeStamp, BroadcastInterval, Padding(ascii  '0')");
                 }
@@ -330,6 +330,7 @@ namespace Solriren.Domain.Gateway.Messages
                 if (type == typeof(string) && length == 0)
                 {
                     value = string.Empty;
+                    dictionary[tag] = value;
                 }
                 else if (type != null && length != 0 && length <= 12)
                 {

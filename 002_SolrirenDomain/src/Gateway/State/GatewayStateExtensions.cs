@@ -147,7 +147,7 @@ namespace Solriren.Domain.Gateway.State
                 if (!oldVal.Equals(newVal))
                 {
                     //Set and add
-                    arr.SetValue(dynamicTag.Value, i);
+                    arr.SetValue(newVal, i);
                     // Copies the array so the returned delta does not alias the live state array;
                     // later elements in the same delta overwrite this entry with a newer copy.
                     Array sendArr = arr.Cast<object>().ToArray();
@@ -193,7 +193,7 @@ namespace Solriren.Domain.Gateway.State
             if (!oldVal.Equals(newVal))
             {
                 //Set and add
-                arr.SetValue(value, i);
+                arr.SetValue(newVal, i);
             }
         }
 

@@ -99,6 +99,10 @@ public class BoundaryMapService : IBoundaryMapService
             // Only the first region's spray type is changed. Recorded maps have just one region.
             boundary.Regions[0].SprayType = (int) sprayType;
             await boundaryRepository.UpsertBoundaryMap(boundary);
+            if (!aGroup.Paths.Contains(path))
+            {
+                aGroup.Paths.Add(path);
+            }
         }
         await UpdateBoundaryMaps(new HashSet<string>(aGroup.Paths), aGroup);
         await spraySessionService.UpdateBoundaries(aGroup.Paths.ToArray());

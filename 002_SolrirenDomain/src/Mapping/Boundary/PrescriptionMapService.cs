@@ -77,6 +77,6 @@ public class PrescriptionMapService : IPrescriptionMapService
             currentPrescriptionMap.Path = path;
         }
             
-        CurrentPrescriptionMapChanged?.Invoke(this, new PrescriptionMapChangedArgs(currentPrescriptionMap));
+        await (CurrentPrescriptionMapChanged?.Invoke(this, new PrescriptionMapChangedArgs(currentPrescriptionMap)) ?? Task.CompletedTask);
     }
 }

@@ -67,8 +67,8 @@ namespace Solriren.Domain.Mapping.Simulator
                 this.turnDistance += distance;
 
                 // 94247.78 is the length of a 30 m radius half circle (pi times 30000), so theta
-                // moves from 0 to 1 over the turn.
-                var theta = this.turnDistance / 94247.7796076938;
+                // moves from 0 to pi over the turn.
+                var theta = this.turnDistance / 94247.7796076938 * Math.PI;
                 // Arc length divided by the 30 m radius gives the angle swept, starting from pi on
                 // the side nearest the pivot.
                 var phi = Math.PI - (this.turnDistance / 30000.0);
