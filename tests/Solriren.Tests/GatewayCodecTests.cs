@@ -1,5 +1,7 @@
+using System.Text;
 using Solriren.Domain.Gateway.Messages;
 using Solriren.Domain.Gateway.State;
+using Solriren.Shared.Extensions;
 using Xunit;
 
 namespace Solriren.Tests;
@@ -44,6 +46,31 @@ public class GatewayCodecTests
 
         Assert.Equal(2, decoded.Delta.Count);
         Assert.Equal(3.5f, decoded.Delta[382]);
+    }
+
+    [Fact]
+    public void ValueCutShortIsLeftOutAndABlankHeaderFieldReadsAsZero()
+    {
+        var bytes = new GatewayResponse(new Dictionary<GatewayTag, object> { { 382, 3.5f }, { 754, -1234 } }.ToGatewayMessageDelta()).ToByteArray();
+        var fields = Encoding.ASCII.GetString(bytes, 0, 64).Split(',');
+        fields[2] = "";
+        var blank = Encoding.ASCII.GetBytes(string.Join(',', fields).PadRight(64)).Concat(bytes.Skip(64).SkipLast(2)).ToArray();
+
+        var decoded = blank.ToGatewayMessage<GatewayResponse>();
+
+        Assert.Equal(0, decoded.Header.Length);
+        Assert.Equal(3.5f, Assert.Single(decoded.Delta).Value);
+        Assert.Throws<EndOfStreamException>(() => new GatewayBroadcastRequest(new[] { "GroundSpeed" }.ToGatewayTags()).ToByteArray().Append((byte)1).ToArray().ToGatewayMessage<GatewayRequest>());
+    }
+
+    [Fact]
+    public void BytesAreReadFromTheirOffset()
+    {
+        var bytes = new byte[] { 0, 7, (byte)'h', (byte)'i', 0 };
+
+        Assert.Equal((byte)7, bytes.ToObject(typeof(byte), 1));
+        Assert.Equal((sbyte)7, bytes.ToObject(typeof(sbyte), 1));
+        Assert.Equal("hi", bytes.ToObject(typeof(string), 2));
     }
 
     [Fact]

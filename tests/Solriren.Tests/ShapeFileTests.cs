@@ -21,6 +21,8 @@ public class ShapeFileTests : IDisposable
         var shapeFile = File.ReadAllBytes(path).ToShapeFile();
         shapeFile.PrescriptionValues = File.ReadAllBytes(Path.ChangeExtension(path, ".dbf")).ToPrescriptionValues();
         var map = shapeFile.ToPrescriptionMap(path, -93.0, 45.0);
+        var moved = shapeFile.ToBoundaryMap(path, -93.0, 45.0);
+        moved.UpdateOrigin(450000000, -930010000);
 
         Assert.Equal(9994, shapeFile.Header.FileCode);
         Assert.Equal(new[] { 2, 1 }, shapeFile.Records.Select(r => r.Parts.Count));
@@ -32,6 +34,7 @@ public class ShapeFileTests : IDisposable
         Assert.True(region.Boundary.IsPointInPolygon(new Coordinate { X = 20_000, Y = 20_000 }));
         Assert.False(region.Boundary.IsPointInPolygon(new Coordinate { X = 20_000, Y = 300_000 }));
         Assert.True(region.Holes[0].IsPointInPolygon(new Coordinate { X = 95_000, Y = 100_000 }));
+        Assert.Equal((0.001, 0), (Math.Round(moved.Regions[0].Boundary.Coordinates[0].X, 6), Math.Round(moved.Regions[0].Boundary.Coordinates[0].Y, 6)));
     }
 
     [Fact]

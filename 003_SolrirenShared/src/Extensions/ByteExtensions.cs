@@ -87,9 +87,9 @@ namespace Solriren.Shared.Extensions
             int offset = 0,
             Endianness endianness = Endianness.Default)
         {
-            if (type == typeof(byte)) return bytes[0];
-            if (type == typeof(sbyte)) return (sbyte)bytes[0];
-            if (type == typeof(string)) return bytes.DecodeAscii();
+            if (type == typeof(byte)) return bytes[offset];
+            if (type == typeof(sbyte)) return (sbyte)bytes[offset];
+            if (type == typeof(string)) return bytes[offset..].DecodeAscii();
 
             var newBytes = bytes;
             if (Reverse(endianness))

@@ -11,11 +11,11 @@ namespace Solriren.Shared.Extensions
         /// Serializes an object to a JSON string.
         /// </summary>
         /// <param name="value">object to be serialized</param>
-        /// <param name="formatting">formatting option; the output uses the default serializer formatting</param>
+        /// <param name="formatting">formatting option</param>
         /// <returns>JSON representation of the object</returns>
         public static string ToJson(
             this object value,
-            Formatting formatting = Formatting.Indented) => JsonConvert.SerializeObject(value);
+            Formatting formatting = Formatting.Indented) => JsonConvert.SerializeObject(value, formatting);
 
         /// <summary>
         /// Deserializes a JSON string to an object of the given type.

@@ -220,7 +220,7 @@ namespace Solriren.Shared.Extensions
                 var pad = lengths[0];
                 var valueLen = lengths[1];
                 var text = GetString(bytes, offset + pad, valueLen);
-                values.Add(double.Parse(text));
+                values.Add(double.Parse(text, System.Globalization.CultureInfo.InvariantCulture));
                 offset += pad + valueLen;
             }
 
@@ -410,16 +410,16 @@ namespace Solriren.Shared.Extensions
             {
                 foreach (var coordinate in region.Boundary.Coordinates)
                 {
-                    coordinate.X += newY;
-                    coordinate.Y += newX;
+                    coordinate.X += newX;
+                    coordinate.Y += newY;
                 }
 
                 foreach (var holes in region.Holes)
                 {
                     foreach (var coordinate in holes.Coordinates)
                     {
-                        coordinate.X += newY;
-                        coordinate.Y += newX;
+                        coordinate.X += newX;
+                        coordinate.Y += newY;
                     }
                 }
             }

@@ -28,7 +28,7 @@ namespace Solriren.Shared.Extensions
             {
                 returnValue = (T)(value != null && !string.IsNullOrEmpty(value.ToString())
                     ? Convert.ChangeType(value, conversionType)
-                    : null);
+                    : default(T));
             }
             catch (FormatException fe)
             {

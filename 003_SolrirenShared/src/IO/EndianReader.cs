@@ -41,7 +41,7 @@ namespace Solriren.Shared.IO
         public T Read<T>(Endianness endianness = Endianness.Default)
         {
             var size = ByteExtensions.TypeSizes[typeof(T)];
-            this.BaseStream.Read(this.buffer, 0, size);
+            this.BaseStream.ReadExactly(this.buffer, 0, size);
             return this.buffer.ToObject<T>(endianness: endianness);
         }
 
@@ -53,7 +53,7 @@ namespace Solriren.Shared.IO
         public byte[] ReadRawBytes(int count)
         {
             var bytes = new byte[count];
-            this.BaseStream.Read(bytes, 0, count);
+            this.BaseStream.ReadExactly(bytes, 0, count);
             return bytes;
         }
 
