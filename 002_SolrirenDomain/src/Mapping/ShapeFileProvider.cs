@@ -39,8 +39,7 @@ namespace Solriren.Domain.Mapping
             shapeFile.Path = path;
 
             // The .dbf sibling supplies prescription values; without it the shape loads with none.
-            // Replace swaps every occurrence of the extension text in the path, not only the last.
-            var dbfPath = path.Replace(Path.GetExtension(path), ".dbf");
+            var dbfPath = Path.ChangeExtension(path, ".dbf");
 
             if (File.Exists(dbfPath))
             {

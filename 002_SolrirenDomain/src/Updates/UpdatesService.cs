@@ -170,7 +170,7 @@ public class UpdatesService: IUpdatesService
         var progressHandler = new ProgressHandler(version);
         progressHandler.DownloadProgress += HandleProgressUpdate;
         
-        using var fileStream = File.OpenWrite(path);
+        using var fileStream = File.Create(path);
         await blob.DownloadToStreamAsync(fileStream, AccessCondition.GenerateEmptyCondition(), 
             new BlobRequestOptions(), new OperationContext(), progressHandler, CancellationToken.None);
     }
