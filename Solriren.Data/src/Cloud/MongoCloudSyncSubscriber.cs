@@ -16,7 +16,7 @@ public class MongoCloudSyncSubscriber : IEventSubscriber, IMongoCloudSyncSubscri
     /// Maps a driver request id to the collection name taken when the command starts, so success
     /// handling can name the collection.
     /// </summary>
-    private readonly ConcurrentDictionary<int, string> currentRequestIdType = new();
+    private readonly ConcurrentDictionary<int, string> collectionNameByRequestId = new();
 
     public event CloudSyncEventHandler.SyncBatchChangedHandler? SyncBatchChanged;
     private readonly ReflectionEventSubscriber subscriber;
@@ -36,12 +36,12 @@ public class MongoCloudSyncSubscriber : IEventSubscriber, IMongoCloudSyncSubscri
     /// </summary>
     private void Handle(CommandStartedEvent cmdStart)
     {
-        string type;
+        string collectionName;
         BsonValue value;
 
         if (cmdStart.CommandName.Equals("insert"))
         {
-            type = cmdStart.Command["insert"].ToString();
+            collectionName = cmdStart.Command["insert"].ToString();
             BsonArray documents = cmdStart.Command["documents"].AsBsonArray;
             foreach (BsonValue row in documents)
             {
@@ -58,14 +58,14 @@ public class MongoCloudSyncSubscriber : IEventSubscriber, IMongoCloudSyncSubscri
                 }
             }
             // TryAdd keeps the first name if a request id repeats.
-            currentRequestIdType.TryAdd(cmdStart.RequestId,type);
+            collectionNameByRequestId.TryAdd(cmdStart.RequestId, collectionName);
             return;
         }
 
         if (cmdStart.CommandName.Equals("findAndModify"))
         {
-            type =cmdStart.Command["findAndModify"].ToString();
-            currentRequestIdType.TryAdd(cmdStart.RequestId,type);
+            collectionName = cmdStart.Command["findAndModify"].ToString();
+            collectionNameByRequestId.TryAdd(cmdStart.RequestId, collectionName);
             return;
         }
 
@@ -90,29 +90,29 @@ public class MongoCloudSyncSubscriber : IEventSubscriber, IMongoCloudSyncSubscri
                     SyncBatchChanged?.Invoke(this, new SyncBatchChangedArgs(id.AsObjectId, cmdStart.Command["update"].AsString));
                 }
             }
-            type = cmdStart.Command["update"].ToString();
-            currentRequestIdType.TryAdd(cmdStart.RequestId, type);
+            collectionName = cmdStart.Command["update"].ToString();
+            collectionNameByRequestId.TryAdd(cmdStart.RequestId, collectionName);
         }
     }
     
     private void Handle(CommandSucceededEvent cmdSuccess)
     {
-        var ctype = cmdSuccess.CommandName;
+        var commandName = cmdSuccess.CommandName;
 
-        if (cmdSuccess.CommandName == "findAndModify" && ctype != null)
-            HandleFindAndModify(cmdSuccess, ctype);
+        if (cmdSuccess.CommandName == "findAndModify" && commandName != null)
+            HandleFindAndModify(cmdSuccess, commandName);
         
-        if (cmdSuccess.CommandName == "update" && ctype != null)
-            HandleUpdate(cmdSuccess, ctype);  
+        if (cmdSuccess.CommandName == "update" && commandName != null)
+            HandleUpdate(cmdSuccess, commandName);  
 
         // Removed after the handlers, which read the name through this map.
-        if (currentRequestIdType.ContainsKey(cmdSuccess.RequestId))
+        if (collectionNameByRequestId.ContainsKey(cmdSuccess.RequestId))
         {
-            currentRequestIdType.TryRemove(cmdSuccess.RequestId, out _);
+            collectionNameByRequestId.TryRemove(cmdSuccess.RequestId, out _);
         }
     }
     
-    private void HandleUpdate(CommandSucceededEvent cmdSuccess, string ctype)
+    private void HandleUpdate(CommandSucceededEvent cmdSuccess, string commandName)
     {
         // Only the first entry of the reply's "upserted" array raises an event.
         cmdSuccess.Reply.TryGetValue("upserted", out var value);
@@ -124,12 +124,12 @@ public class MongoCloudSyncSubscriber : IEventSubscriber, IMongoCloudSyncSubscri
             {
                 id.AsBsonDocument.TryGetValue("_id",out var val);
                 // The indexer throws if no name was recorded for this request id.
-                this.SyncBatchChanged?.Invoke(this, new SyncBatchChangedArgs(val.AsObjectId, currentRequestIdType[cmdSuccess.RequestId]));
+                this.SyncBatchChanged?.Invoke(this, new SyncBatchChangedArgs(val.AsObjectId, collectionNameByRequestId[cmdSuccess.RequestId]));
             }
         }
     }
 
-    private void HandleFindAndModify(CommandSucceededEvent cmd, string type)
+    private void HandleFindAndModify(CommandSucceededEvent cmd, string commandName)
     {
         // With no lastErrorObject, no event is raised and Handle removes the entry.
         cmd.Reply.TryGetValue("lastErrorObject", out var lastErrorObject);
@@ -141,16 +141,16 @@ public class MongoCloudSyncSubscriber : IEventSubscriber, IMongoCloudSyncSubscri
             {
                 // An upsert created the document, so its id comes from "upserted". A modify that
                 // matched nothing, or a delete, has neither flag and raises no event.
-                this.SyncBatchChanged?.Invoke(this, new SyncBatchChangedArgs(lastError.UpsertedId, currentRequestIdType[cmd.RequestId]));
+                this.SyncBatchChanged?.Invoke(this, new SyncBatchChangedArgs(lastError.UpsertedId, collectionNameByRequestId[cmd.RequestId]));
             }
             else if (lastError.UpdatedExisting)
             {
                 // An existing document was matched, so its id is read from the returned "value"
                 // document.
                 var id = cmd.Reply["value"]["_id"].AsObjectId;
-                this.SyncBatchChanged?.Invoke(this, new SyncBatchChangedArgs(id, currentRequestIdType[cmd.RequestId]));
+                this.SyncBatchChanged?.Invoke(this, new SyncBatchChangedArgs(id, collectionNameByRequestId[cmd.RequestId]));
             }
-            currentRequestIdType.TryRemove(cmd.RequestId, out var _);
+            collectionNameByRequestId.TryRemove(cmd.RequestId, out var _);
             return;
         }
     }

@@ -36,8 +36,8 @@ namespace Solriren.Data.Database.Repository
         public async Task<IEnumerable<string>> GetBoundaryMapNames()
         {
             // Loads full documents just to read their paths.
-            var x = await boundaryMapCollection.Find(_ => true).ToListAsync();
-            return x.Select(b => b.Path);
+            var boundaryMaps = await boundaryMapCollection.Find(_ => true).ToListAsync();
+            return boundaryMaps.Select(b => b.Path);
         }
     }
 }

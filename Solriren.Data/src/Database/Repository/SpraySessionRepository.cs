@@ -10,7 +10,7 @@ using MongoDB.Driver;
 
 namespace Solriren.Data.Database.Repository;
 
-[UnitTestCoverageExclude("Deffered for expediency")]
+[UnitTestCoverageExclude("Deferred for expediency")]
 public class SpraySessionRepository : ISpraySessionRepository
 {
     private readonly IMongoDatabase database;
@@ -90,7 +90,6 @@ public class SpraySessionRepository : ISpraySessionRepository
 
     public async Task<IEnumerable<BoundaryGroup>> GetBoundaryGroups()
     {
-        var x = await boundaryGroupCollection.Find(_ => true).ToListAsync();
-        return x;
+        return await boundaryGroupCollection.Find(_ => true).ToListAsync();
     }
 }

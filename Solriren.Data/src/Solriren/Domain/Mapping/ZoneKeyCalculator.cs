@@ -42,18 +42,18 @@ namespace Solriren.Domain.Mapping
         /// to 250, the loop visits x = 100 and 200. A max that is an exact multiple, such as 300,
         /// adds no zone starting at 300.
         /// </summary>
-        public static ICollection<string> GetZoneKeysForRegion(int fieldChunkSize, int minX, int miny, int maxX, int maxY)
+        public static ICollection<string> GetZoneKeysForRegion(int fieldChunkSize, int minX, int minY, int maxX, int maxY)
         {
             // The set removes duplicate keys, so the caller gets each zone once.
             var zoneKeySet = new HashSet<string>();
             minX = ZoneValueMin(fieldChunkSize, minX);
-            miny = ZoneValueMin(fieldChunkSize, miny);
+            minY = ZoneValueMin(fieldChunkSize, minY);
             maxX = ZoneValueMax(fieldChunkSize, maxX);
             maxY = ZoneValueMax(fieldChunkSize, maxY);
             for (int x = minX; x < maxX; x += fieldChunkSize)
             {
                 var roundX = (x / fieldChunkSize) * fieldChunkSize;
-                for (int y = miny; y < maxY; y += fieldChunkSize)
+                for (int y = minY; y < maxY; y += fieldChunkSize)
                 {
                     var roundY = (y / fieldChunkSize) * fieldChunkSize;
                     zoneKeySet.Add($"{roundX} {roundY}");

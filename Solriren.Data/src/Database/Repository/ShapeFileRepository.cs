@@ -5,13 +5,13 @@ using MongoDB.Driver;
 
 namespace Solriren.Data.Database.Repository;
 
-[UnitTestCoverageExclude("Deffered")]
-public class ShapeFileRepsoitory : IShapeFileRepository
+[UnitTestCoverageExclude("Deferred")]
+public class ShapeFileRepository : IShapeFileRepository
 {
     private readonly IMongoDatabase database;
     private IMongoCollection<ShapeFile> collection;
 
-    public ShapeFileRepsoitory(IMongoDbContext context)
+    public ShapeFileRepository(IMongoDbContext context)
     {
         database = context.GetDatabase();
         collection = database.GetCollection<ShapeFile>("ShapeFiles");
