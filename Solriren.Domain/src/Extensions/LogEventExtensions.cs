@@ -9,7 +9,7 @@ namespace Solriren.Domain.Extensions
     /// Builds an Error from a log event's properties, or returns null when required keys are
     /// missing.
     /// </summary>
-    [UnitTestCoverageExclude("Deffered")]
+    [UnitTestCoverageExclude("Deferred")]
     public static class LogEventExtensions
     {
         public static Error ToError(this LogEvent logEvent)
@@ -21,7 +21,7 @@ namespace Solriren.Domain.Extensions
                 // If ErrorType does not parse, errorType keeps the enum's default value.
                 Enum.TryParse(logEvent.Properties["ErrorType"].ToString(), out errorType);
 
-                var error = new Error
+                return new Error
                 {
                     ErrorCode = logEvent.Properties["ErrorCode"].ToString(),
                     Description = logEvent.Properties.TryGetValue("Description", out var description) ? description?.ToString() : null,
@@ -32,7 +32,6 @@ namespace Solriren.Domain.Extensions
                     },
                     ErrorType = errorType
                 };
-                return error;
             }
             else
             { 

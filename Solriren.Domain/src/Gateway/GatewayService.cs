@@ -214,7 +214,7 @@ namespace Solriren.Domain.Gateway
 
         private GatewayTags ToElementTags(string[] propertyNames) =>
             propertyNames.ToGatewayTags()
-                .SelectMany(tag => GatewayState.ArrayedTagsAndProperties.ContainsKey(tag) ? tag.ToGatwayTags(ElementCount(tag)) : new GatewayTags(new[] { tag }))
+                .SelectMany(tag => GatewayState.ArrayedTagsAndProperties.ContainsKey(tag) ? tag.ToGatewayTags(ElementCount(tag)) : new GatewayTags(new[] { tag }))
                 .ToGatewayTags();
 
         private int ElementCount(GatewayTag tag) =>

@@ -7,7 +7,7 @@ namespace Solriren.Domain.Mapping;
 /// <summary>
 /// Carries the composable boundary map that changed to event handlers.
 /// </summary>
-[UnitTestCoverageExclude("Deffered for expediency")]
+[UnitTestCoverageExclude("Deferred for expediency")]
 public class BoundaryMapsChangedArgs : EventArgs
 {
     /// <summary>

@@ -3,7 +3,7 @@ using Solriren.Shared.Attributes;
 
 namespace Solriren.Domain.Mapping;
 
-[UnitTestCoverageExclude("Deffered for expediency")]
+[UnitTestCoverageExclude("Deferred for expediency")]
 public class BoundaryPointPrunedArgs : EventArgs
 {
     /// <summary>

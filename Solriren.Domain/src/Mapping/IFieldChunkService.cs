@@ -13,8 +13,8 @@ namespace Solriren.Domain.Mapping
         /// <summary>
         /// Bounds are given as minimum and maximum X and Y, limited to the given session.
         /// </summary>
-        public Task<Region> GetRegionCoverage(int minX, int miny, int maxX, int maxY, SpraySession spraySession);
+        public Task<Region> GetRegionCoverage(int minX, int minY, int maxX, int maxY, SpraySession spraySession);
         public Task<Hashtable> GetOverlapperCoverage(string spraySessionId);
-        public Task<List<FieldChunk>> GetFieldChunksForBoundingBox(int minX, int miny, int maxX, int maxY, SpraySession spraySession);
+        public Task<List<FieldChunk>> GetFieldChunksForBoundingBox(int minX, int minY, int maxX, int maxY, SpraySession spraySession);
     }
 }

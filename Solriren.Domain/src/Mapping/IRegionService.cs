@@ -8,10 +8,10 @@ namespace Solriren.Domain.Mapping
     /// </summary>
     public interface IRegionService
     {
-        Task<Region> GetRegionCoverage(int minX, int miny, int maxX, int maxY);
+        Task<Region> GetRegionCoverage(int minX, int minY, int maxX, int maxY);
         Task<Hashtable> GetOverlapperCoverage(string spraySessionId);
 
-        public Task<byte[]> GetRegionCoverageBytesForCurrentSpraySession(int minX, int miny, int maxX, int maxY, int resolution);
+        public Task<byte[]> GetRegionCoverageBytesForCurrentSpraySession(int minX, int minY, int maxX, int maxY, int resolution);
 
         public Task<BoundingBox> GetCoverageBoundingBoxForSpraySessionId(string spraySessionId);
 

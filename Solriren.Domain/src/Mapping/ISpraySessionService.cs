@@ -29,7 +29,7 @@ namespace Solriren.Domain.Mapping
         public SpraySession StartNewSession();
         public Task<List<SpraySession>> GetAllSpraySessions();
         public Task<List<BoundaryGroup>> GetAllBoundaryGroups();
-        public Task SetCurrentSpraySession(string spraySesionId);
+        public Task SetCurrentSpraySession(string spraySessionId);
         /// <summary>
         /// Without a name, the boundary group name is "Create New".
         /// </summary>

@@ -11,7 +11,7 @@ using Solriren.Domain.Gateway;
 
 namespace Solriren.Domain.Mapping;
 
-[UnitTestCoverageExclude("Defered for expedency.")]
+[UnitTestCoverageExclude("Deferred for expediency.")]
 public class MappingService : IMappingService
 {
     private readonly IRegionService regionService;
@@ -88,8 +88,7 @@ public class MappingService : IMappingService
 
     public async Task<BoundingBox> GetCoverageBoundingBoxForSpraySessionId(string spraySessionId)
     {
-        var coverageBoundingBox = await regionService.GetCoverageBoundingBoxForSpraySessionId(spraySessionId);
-        return coverageBoundingBox;
+        return await regionService.GetCoverageBoundingBoxForSpraySessionId(spraySessionId);
     }
 
     public async Task<ClosestErrors> GetClosestError(int x, int y)

@@ -2,7 +2,7 @@ using Solriren.Shared.Attributes;
 
 namespace Solriren.Domain.Mapping;
 
-[UnitTestCoverageExclude("Defered for expedency.")]
+[UnitTestCoverageExclude("Deferred for expediency.")]
 public class MappingServiceSettings
 {
     /// <summary>

@@ -9,9 +9,9 @@ namespace Solriren.Domain.Mapping;
 [UnitTestCoverageExclude("Deferred")]
 public class Region
 {
-    public Region(int minX, int miny, int maxX, int maxY)
+    public Region(int minX, int minY, int maxX, int maxY)
     {
-        LowerLeftBound = new Position { X = minX, Y = miny };
+        LowerLeftBound = new Position { X = minX, Y = minY };
         UpperRightBound = new Position { X = maxX, Y = maxY };
     }
 

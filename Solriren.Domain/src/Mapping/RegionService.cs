@@ -40,13 +40,11 @@ namespace Solriren.Domain.Mapping
         /// Reads coverage for the session that is current at call time; the caller supplies only
         /// the bounds.
         /// </summary>
-        public async Task<Region> GetRegionCoverage(int minX, int miny, int maxX, int maxY)
+        public async Task<Region> GetRegionCoverage(int minX, int minY, int maxX, int maxY)
         {
             var currentSpraySession = spraySessionService.GetCurrentSpraySession();
 
-            var region = await fieldChunkService.GetRegionCoverage(minX, miny, maxX, maxY, currentSpraySession);
-            
-            return region;
+            return await fieldChunkService.GetRegionCoverage(minX, minY, maxX, maxY, currentSpraySession);
         }
 
         /// <summary>
@@ -54,22 +52,22 @@ namespace Solriren.Domain.Mapping
         /// chunk in the box exists in cache or store. The resolution argument is not used; the
         /// session's minimum resolution sets the scale.
         /// </summary>
-        public async Task<byte[]> GetRegionCoverageBytesForCurrentSpraySession(int minX, int miny, int maxX, int maxY, int resolution)
+        public async Task<byte[]> GetRegionCoverageBytesForCurrentSpraySession(int minX, int minY, int maxX, int maxY, int resolution)
         {
             var currentSpraySession = spraySessionService.GetCurrentSpraySession();
             var fieldChunkSize = currentSpraySession.FieldChunkSize;
 
-            var fieldChunks = await fieldChunkService.GetFieldChunksForBoundingBox(minX, miny, maxX, maxY, currentSpraySession);
+            var fieldChunks = await fieldChunkService.GetFieldChunksForBoundingBox(minX, minY, maxX, maxY, currentSpraySession);
 
             var minResolution = currentSpraySession.MinimumResolution;
             var xWidth = maxX - minX;
-            var yWidth = maxY - miny;
+            var yWidth = maxY - minY;
 
             // Canvas holds one pixel per minimum-resolution cell, so a 512-unit wide box at
             // resolution 2 gives 256 pixels.
             using var combinedImages = new Image<Rgba32>(xWidth / minResolution, yWidth / minResolution);
 
-            var zoneKeys = ZoneKeyCalculator.GetZoneKeysForRegion(fieldChunkSize, minX, miny, maxX, maxY);
+            var zoneKeys = ZoneKeyCalculator.GetZoneKeysForRegion(fieldChunkSize, minX, minY, maxX, maxY);
 
             if (fieldChunks.Any())
             {
@@ -114,8 +112,7 @@ namespace Solriren.Domain.Mapping
 
                 // Takes only the first memory segment, which is the whole image only when
                 // ImageSharp kept the pixels in one contiguous block.
-                var bytes = MemoryMarshal.AsBytes(combinedImages.GetPixelMemoryGroup().ToArray()[0].Span).ToArray();
-                return bytes;
+                return MemoryMarshal.AsBytes(combinedImages.GetPixelMemoryGroup().ToArray()[0].Span).ToArray();
             }
 
             return null;
@@ -237,14 +234,14 @@ namespace Solriren.Domain.Mapping
             await fieldChunkService.AddCoordinates(spraySession, coordinates);
         }
 
-        private async Task<Region> GetRegionCoverageAndErrors(int minX, int miny, int maxX, int maxY, SpraySession spraySession)
+        private async Task<Region> GetRegionCoverageAndErrors(int minX, int minY, int maxX, int maxY, SpraySession spraySession)
         {
             var spraySessionId = spraySession.SpraySessionId;
             var fieldChunkSize = spraySession.FieldChunkSize;
 
-            var zoneKeys = ZoneKeyCalculator.GetZoneKeysForRegion(fieldChunkSize, minX, miny, maxX, maxY);
+            var zoneKeys = ZoneKeyCalculator.GetZoneKeysForRegion(fieldChunkSize, minX, minY, maxX, maxY);
 
-            var region = await fieldChunkService.GetRegionCoverage(minX, miny, maxX, maxY, spraySession);
+            var region = await fieldChunkService.GetRegionCoverage(minX, minY, maxX, maxY, spraySession);
             var stopWatch = new Stopwatch();
             stopWatch.Start();
             // Error lookups for all zone keys run at once and are flattened in zone-key order.

@@ -27,13 +27,13 @@ namespace Solriren.Domain.Mapping
             this.spraySessionService = spraySessionService;
         }
 
-        public async Task<Region> GetRegionCoverage(int minX, int miny, int maxX, int maxY, SpraySession spraySession)
+        public async Task<Region> GetRegionCoverage(int minX, int minY, int maxX, int maxY, SpraySession spraySession)
         {
             var fieldChunkSize = spraySession.FieldChunkSize;
             var resolution = spraySession.MinimumResolution;
 
-            var zoneKeys = ZoneKeyCalculator.GetZoneKeysForRegion(fieldChunkSize, minX, miny, maxX, maxY);
-            var region = new Region(minX, miny, maxX, maxY);
+            var zoneKeys = ZoneKeyCalculator.GetZoneKeysForRegion(fieldChunkSize, minX, minY, maxX, maxY);
+            var region = new Region(minX, minY, maxX, maxY);
 
             var fieldChunksToQuery = new List<string>();
 
@@ -67,11 +67,11 @@ namespace Solriren.Domain.Mapping
             return region;
         }
 
-        public async Task<List<FieldChunk>> GetFieldChunksForBoundingBox(int minX, int miny, int maxX, int maxY, SpraySession spraySession)
+        public async Task<List<FieldChunk>> GetFieldChunksForBoundingBox(int minX, int minY, int maxX, int maxY, SpraySession spraySession)
         {
             var fieldChunkSize = spraySession.FieldChunkSize;
 
-            var zoneKeys = ZoneKeyCalculator.GetZoneKeysForRegion(fieldChunkSize, minX, miny, maxX, maxY);
+            var zoneKeys = ZoneKeyCalculator.GetZoneKeysForRegion(fieldChunkSize, minX, minY, maxX, maxY);
             var fieldChunksToQuery = new List<string>();
             var fieldChunksWithinBoundingBox = new List<FieldChunk>();
 

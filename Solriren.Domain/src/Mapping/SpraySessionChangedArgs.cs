@@ -6,7 +6,7 @@ namespace Solriren.Domain.Mapping
     /// <summary>
     /// Carries the session a change notification refers to.
     /// </summary>
-    [UnitTestCoverageExclude("Deffered for expediency")]
+    [UnitTestCoverageExclude("Deferred for expediency")]
     public class SpraySessionChangedArgs
     {
         public SpraySessionChangedArgs(SpraySession session)

@@ -43,7 +43,7 @@ namespace Solriren.Domain.Mapping
             this.gatewayState = gatewayService.GetState();
             // Only these gateway properties are subscribed to; ReceiveGatewayStateDelta does
             // nothing, so updates reach this class through the held state object.
-            this.Subscribe(this.GetSubcriptionProperties());
+            this.Subscribe(this.GetSubscriptionProperties());
             this.fieldChunkSettings = options.Value;
         }
 
@@ -215,7 +215,7 @@ namespace Solriren.Domain.Mapping
         /// Turns the property lambdas into their names; value-type members arrive wrapped in a
         /// boxing conversion, which is unwrapped first.
         /// </summary>
-        private string[] GetSubcriptionProperties()
+        private string[] GetSubscriptionProperties()
         {
             var properties = new List<Expression<Func<GatewayState, object>>>
             {

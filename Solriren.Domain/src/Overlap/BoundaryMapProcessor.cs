@@ -5,7 +5,7 @@ using Solriren.Shared.Models.Mapping.Boundaries;
 
 namespace Solriren.Domain.Overlap;
 
-[UnitTestCoverageExclude("Defered for expediency")]
+[UnitTestCoverageExclude("Deferred for expediency")]
 public static class BoundaryMapProcessor
 {
     public static void Process(CycleState state, ComposableBoundaryMap boundaryMap, bool ignore)

@@ -5,7 +5,7 @@ using Solriren.Shared.Models;
 
 namespace Solriren.Domain.Overlap;
 
-[UnitTestCoverageExclude("Defered for expediency")]
+[UnitTestCoverageExclude("Deferred for expediency")]
 public static class CoverageOverlapProcessor
 {
     public static void Process(CycleState state, ref Hashtable coverage, bool separable = false)

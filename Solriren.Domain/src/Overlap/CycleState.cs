@@ -7,7 +7,7 @@ using Solriren.Shared.Models;
 
 namespace Solriren.Domain.Overlap;
 
-[UnitTestCoverageExclude("Defered for expediency")]
+[UnitTestCoverageExclude("Deferred for expediency")]
 public class CycleState : GatewayState
 {
     private readonly int maxValidGps = 2000000000;
@@ -58,7 +58,7 @@ public class CycleState : GatewayState
 
         // Every nozzle starts enabled; NozzleMax sizes all per-nozzle arrays, so a zero NozzleMax
         // gives empty arrays and no nozzle work.
-        NozzleSpray = Enumerable.Repeat(true, (int)NozzleMax).ToArray();
+        NozzleSpray = Enumerable.Repeat(true, NozzleMax).ToArray();
         NozzleReducedRate = new bool[NozzleMax];
         NozzlePrescriptionRate = new double[NozzleMax];
         AppliedSprayData = new SprayData[NozzleMax];

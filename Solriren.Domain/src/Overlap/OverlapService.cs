@@ -79,7 +79,7 @@ public class OverlapService : IOverlapService, IGatewaySubscriber, IDisposable
 		maxCycleTime = gatewaySettings.Value.SubscriptionInterval;
 		consoleDebug = gatewaySettings.Value.ConsoleDebug;
 		useSeparableOverlapDistances = overlapSettings.Value.EnableSeparableOverlapDistances;
-		this.gatewayService.Subscribe(this, GetSubcriptionProperties(), 1);
+		this.gatewayService.Subscribe(this, GetSubscriptionProperties(), 1);
 		boundaryMapService.BoundaryMapsChanged += HandleBoundaryMapsChange;
 		prescriptionMapService.CurrentPrescriptionMapChanged += PrescriptionMapServiceOnCurrentPrescriptionMapChanged;
 		spraySessionService.SpraySessionPrescriptionMapUnitsChanged += HandlePrescriptionUnitsChanged;
@@ -91,15 +91,14 @@ public class OverlapService : IOverlapService, IGatewaySubscriber, IDisposable
 		// Blocks until ReceiveGatewayStateDelta has counted ten gateway deltas, so the first cycle
 		// reads populated state. The token is not checked here, so cancellation during startup
 		// waits for those messages.
-		while (startupMessagesReceived < 10)
+		while (startupMessagesReceived < WaitForStartupMessages)
 		{
 			await Task.Delay(1000);
 		}
 		SpraySession currentSpraySession = spraySessionService.GetCurrentSpraySession();
 		minimumResolution = spraySessionService.GetCurrentSpraySession().MinimumResolution;
 		CycleState oldState = null;
-		CycleState old = state;
-		if (old != null)
+		if (state != null)
 		{
 			UpdatePosition();
 		}
@@ -153,7 +152,6 @@ public class OverlapService : IOverlapService, IGatewaySubscriber, IDisposable
 				UpdateGatewayValues();
 				if (cyclesAfterWheels > 5)
 				{
-					TractorLocation position = this.position;
 					MapCoordinateMessage message = new MapCoordinateMessage(position, actualSpray, null, state.NozzlePositionWithLookahead);
 					this.OverlapCycleComplete?.Invoke(this, new OverlapCycleCompleteArgs(message));
 				}
@@ -189,7 +187,7 @@ public class OverlapService : IOverlapService, IGatewaySubscriber, IDisposable
 	{
 		// Only the first ten deltas are counted; later ones are ignored here because the gateway
 		// state object is read directly each cycle.
-		if (startupMessagesReceived < 10)
+		if (startupMessagesReceived < WaitForStartupMessages)
 		{
 			startupMessagesReceived++;
 		}
@@ -225,7 +223,7 @@ public class OverlapService : IOverlapService, IGatewaySubscriber, IDisposable
 		// below 2 divides by zero.
 		int count = (int)(posDelta / (minimumResolution / 2));
 		// Jumps of 1000 steps or more, such as a position reset, are not backfilled.
-		if (count < 1000)
+		if (count < MaxStepsCutOff)
 		{
 			for (int c = 0; c < count; c++)
 			{
@@ -266,7 +264,7 @@ public class OverlapService : IOverlapService, IGatewaySubscriber, IDisposable
 		return backfillSpray;
 	}
 
-	private string[] GetSubcriptionProperties()
+	private string[] GetSubscriptionProperties()
 	{
 		// Property names are pulled from the lambdas so renames stay checked by the compiler.
 		// Value-type members are wrapped in a Convert node, hence the UnaryExpression branch.
@@ -411,11 +409,11 @@ public class OverlapService : IOverlapService, IGatewaySubscriber, IDisposable
 				actualSpray.Add(coordinate.Value);
 			}
 		}
-		foreach (KeyValuePair<(int, int), SprayCoordinate> coordinate2 in coords)
+		foreach (KeyValuePair<(int, int), SprayCoordinate> coordinate in coords)
 		{
-			if (AddToBuffer(coordinate2.Key, coordinate2.Value.Data.Value))
+			if (AddToBuffer(coordinate.Key, coordinate.Value.Data.Value))
 			{
-				actualSpray.Add(coordinate2.Value);
+				actualSpray.Add(coordinate.Value);
 			}
 		}
 		foreach (KeyValuePair<(int X, int Y), OverlapBufferItem> item in buffer)
@@ -426,9 +424,8 @@ public class OverlapService : IOverlapService, IGatewaySubscriber, IDisposable
 			if (GetPointDelta(item.Value.StartPointX, item.Value.StartPointY) > 16000)
 			{
 				AddCoverage((item.Key.X, item.Key.Y, item.Value.SprayApplied));
-				OverlapBufferItem removedItem;
 				// Removing while enumerating is allowed on a ConcurrentDictionary.
-				buffer.TryRemove(item.Key, out removedItem);
+				buffer.TryRemove(item.Key, out _);
 			}
 		}
 		return actualSpray;
@@ -468,16 +465,16 @@ public class OverlapService : IOverlapService, IGatewaySubscriber, IDisposable
 				_ => conversion, 
 			};
 			// The cast to uint truncates, and negative rates are not defined for this conversion.
-			uint[] convertedPrescriptionRate = state.NozzlePrescriptionRate.Select((double v) => (uint)((double)v * rate)).ToArray();
+			uint[] convertedPrescriptionRate = state.NozzlePrescriptionRate.Select((double v) => (uint)(v * rate)).ToArray();
 			gatewayDelta.Add("NozzleAppRate", convertedPrescriptionRate);
 		}
 		// Seven 32-bit words cover up to 224 nozzles.
 		uint[] outputBits = new uint[7];
-		for (byte c2 = 0; c2 < state.NozzleMax; c2++)
+		for (byte i = 0; i < state.NozzleMax; i++)
 		{
-			if (state.NozzleSpray[c2])
+			if (state.NozzleSpray[i])
 			{
-				SetOverlapBit(c2, ref outputBits);
+				SetOverlapBit(i, ref outputBits);
 			}
 		}
 		gatewayDelta.Add("OverlapApply0", outputBits[0]);
@@ -491,21 +488,21 @@ public class OverlapService : IOverlapService, IGatewaySubscriber, IDisposable
 		// non-negative distance.
 		if (state.SidewardOverlapDistance >= 0)
 		{
-			uint[] outputBits2 = new uint[7];
+			uint[] borderBits = new uint[7];
 			for (byte i = 0; i < state.NozzleMax; i++)
 			{
 				if (state.NozzleReducedRate[i])
 				{
-					SetOverlapBit(i, ref outputBits2);
+					SetOverlapBit(i, ref borderBits);
 				}
 			}
-			gatewayDelta.Add("OverlapBorder0", outputBits2[0]);
-			gatewayDelta.Add("OverlapBorder1", outputBits2[1]);
-			gatewayDelta.Add("OverlapBorder2", outputBits2[2]);
-			gatewayDelta.Add("OverlapBorder3", outputBits2[3]);
-			gatewayDelta.Add("OverlapBorder4", outputBits2[4]);
-			gatewayDelta.Add("OverlapBorder5", outputBits2[5]);
-			gatewayDelta.Add("OverlapBorder6", outputBits2[6]);
+			gatewayDelta.Add("OverlapBorder0", borderBits[0]);
+			gatewayDelta.Add("OverlapBorder1", borderBits[1]);
+			gatewayDelta.Add("OverlapBorder2", borderBits[2]);
+			gatewayDelta.Add("OverlapBorder3", borderBits[3]);
+			gatewayDelta.Add("OverlapBorder4", borderBits[4]);
+			gatewayDelta.Add("OverlapBorder5", borderBits[5]);
+			gatewayDelta.Add("OverlapBorder6", borderBits[6]);
 		}
 		gatewayService.SendAsync(new GatewayStateDelta(gatewayDelta));
 	}
@@ -514,7 +511,7 @@ public class OverlapService : IOverlapService, IGatewaySubscriber, IDisposable
 	{
 		int leg = nozzle / 32;
 		// The shift is masked to the low five bits by C#, so nozzle 33 sets bit 1 of word 1.
-		bits[leg] = bits[leg] | (uint)(1 << (int)nozzle);
+		bits[leg] = bits[leg] | (uint)(1 << nozzle);
 	}
 
 	private void AddCoverage((int X, int Y, double SprayApplied) point)

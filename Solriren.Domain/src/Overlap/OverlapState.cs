@@ -134,10 +134,10 @@ public class OverlapState
 	{
 		// The vector is (northing, easting), so its components are crossed onto (X east, Y north)
 		// and the point moves along the vector; callers pass the sideward vectors themselves.
-		double xSign = (double)distance * directionVector.Y;
-		double ySign = (double)distance * directionVector.X;
-		int X = (int)((double)nozzleLocation.X + xSign);
-		int Y = (int)((double)nozzleLocation.Y + ySign);
+		double xShift = distance * directionVector.Y;
+		double yShift = distance * directionVector.X;
+		int X = (int)(nozzleLocation.X + xShift);
+		int Y = (int)(nozzleLocation.Y + yShift);
 		return (X.SnapToGrid(resolution), Y.SnapToGrid(resolution));
 	}
 }

@@ -9,7 +9,7 @@ namespace Solriren.Domain.Overlap;
 using Mapping;
 using Mapping.Messages;
 
-[UnitTestCoverageExclude("Defered for expediency")]
+[UnitTestCoverageExclude("Deferred for expediency")]
 public static class PrescriptionMapProcessor
 {
     /// <summary>

@@ -30,8 +30,7 @@ namespace Solriren.Domain.Gateway.Cloud
 
         public async Task<List<CloudSyncBatch>> GetBatchesToSync(int batchCount)
         {
-            var batch = await batchRepository.GetBatchesToSync(batchCount);
-            return batch;
+            return await batchRepository.GetBatchesToSync(batchCount);
         }
 
         /// <summary>

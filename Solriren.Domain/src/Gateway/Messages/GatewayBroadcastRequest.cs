@@ -14,7 +14,7 @@ namespace Solriren.Domain.Gateway.Messages
             // A broadcast with no tags goes out with a zero interval.
             if (tags.Count == 0)
             {
-                Header.BroadcastInterval = 00;
+                Header.BroadcastInterval = 0;
             }
         }
 

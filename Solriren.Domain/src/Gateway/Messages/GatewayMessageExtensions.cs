@@ -139,7 +139,7 @@ namespace Solriren.Domain.Gateway.Messages
         private static void WriteMessageHeader(this EndianWriter writer, GatewayMessage message)
         {
             var header = message.Header;
-            var putEverythingInAStringFirst = new object[]
+            var headerFields = new object[]
             {
                 header.Id,
                 (ushort)header.Type,
@@ -151,7 +151,7 @@ namespace Solriren.Domain.Gateway.Messages
 
             // Fields are joined by commas and space-padded to 64; the empty last field leaves a
             // trailing comma before the padding.
-            var headerString = (string.Join(',', putEverythingInAStringFirst)).PadRight(HeaderSize);
+            var headerString = (string.Join(',', headerFields)).PadRight(HeaderSize);
             writer.WriteRawBytes(Encoding.ASCII.GetBytes(headerString));
         }
 
@@ -290,18 +290,12 @@ namespace Solriren.Domain.Gateway.Messages
                 }
             }
 
-            var newTags = tagList.ToGatewayTags();
-
-            return newTags;
+            return tagList.ToGatewayTags();
         }
 
         private static GatewayMessageDelta GetMessageDelta(EndianReader reader)
         {
-            var pairs = GetMessageTagsAndValues(reader).ToList();
-            var dictionary = pairs.ToDictionary(k => k.Key, v => v.Value);
-            var delta = dictionary.ToGatewayMessageDelta();
-
-            return delta;
+            return GetMessageTagsAndValues(reader).ToGatewayMessageDelta();
         }
 
         private static Dictionary<GatewayTag, object> GetMessageTagsAndValues(EndianReader reader)

@@ -29,7 +29,7 @@ namespace Solriren.Domain.Gateway.Messages
         /// Lets a bare ushort id be used wherever a tag is expected.
         /// </summary>
         public static implicit operator GatewayTag(ushort id) => new GatewayTag(id);
-        public GatewayTags ToGatwayTags(int count)
+        public GatewayTags ToGatewayTags(int count)
         {
             var tags = new List<GatewayTag>();
 

@@ -25,7 +25,7 @@ namespace Solriren.Domain.Gateway.State
         {
             // Property names match case-insensitively; each value is converted to the property's
             // type, so a value that cannot be converted throws here.
-            List<(GatewayTag, PropertyInfo, Object)> TagsAndPropertiesToValues = delta.Join(
+            List<(GatewayTag, PropertyInfo, Object)> tagsAndPropertiesToValues = delta.Join(
                 GatewayState.TagsAndProperties,
                 change => change.Key.ToLower(),
                 tagsAndProps => tagsAndProps.Value.Name.ToLower(), 
@@ -41,7 +41,7 @@ namespace Solriren.Domain.Gateway.State
 
             // ToDictionary throws if two delta keys that differ only in case resolve to the same
             // tag.
-            Dictionary<GatewayTag, object> dic = TagsAndPropertiesToValues.ToDictionary(k => k.Item1, v => v.Item3);
+            Dictionary<GatewayTag, object> dic = tagsAndPropertiesToValues.ToDictionary(k => k.Item1, v => v.Item3);
             AddArrayChanges(ref dic, ref state, arrayedChanges);
 
             return dic.ToGatewayMessageDelta();
@@ -63,7 +63,7 @@ namespace Solriren.Domain.Gateway.State
                 (change, tagsAndProps) => (change, tagsAndProps))
                 .Where(a => !a.tagsAndProps.Value.GetValue(state).Equals(a.change.Value));
 
-            var TagsAndPropertiesToValues = known.Select(a => (a.tagsAndProps.Key, a.tagsAndProps.Value,
+            var tagsAndPropertiesToValues = known.Select(a => (a.tagsAndProps.Key, a.tagsAndProps.Value,
                     Convert.ChangeType(a.change.Value, a.tagsAndProps.Value.PropertyType))).ToList();
 
             // Array changes skip the equality filter; every element of a non-empty array is
@@ -76,9 +76,9 @@ namespace Solriren.Domain.Gateway.State
 
             // Runs before the arrays are applied, so the returned dictionary holds scalar tags
             // first.
-            TagsAndPropertiesToValues.ForEach(p => p.Item2.SetValue(state, p.Item3));
+            tagsAndPropertiesToValues.ForEach(p => p.Item2.SetValue(state, p.Item3));
 
-            var knownChanges = TagsAndPropertiesToValues.ToDictionary(k => k.Item1, v => v.Item3);
+            var knownChanges = tagsAndPropertiesToValues.ToDictionary(k => k.Item1, v => v.Item3);
             ApplyArrayedValues(ref knownChanges, ref state, arrayedChanges);
 
             return knownChanges.ToGatewayMessageDelta();
@@ -92,7 +92,7 @@ namespace Solriren.Domain.Gateway.State
         {
             // Same null and boxed-type rule as the other Apply: the comparison uses the raw
             // incoming value before conversion.
-            var TagsAndPropertiesToValues = delta.Join(
+            var tagsAndPropertiesToValues = delta.Join(
                 GatewayState.TagsAndProperties,
                 change => change.Key,
                 tagsAndProps => tagsAndProps.Key, 
@@ -101,7 +101,7 @@ namespace Solriren.Domain.Gateway.State
                 .Select(a => (a.tagsAndProps.Value, a.change.Value, a.change.Key.Id)).ToList();
 
 
-            TagsAndPropertiesToValues.ForEach(p =>
+            tagsAndPropertiesToValues.ForEach(p =>
             {
                 try
                 {
@@ -120,13 +120,13 @@ namespace Solriren.Domain.Gateway.State
                         lastUpdate = DateTime.UtcNow;
                     }
                 }
-                catch(Exception e)
+                catch(Exception)
                 {
                     Console.WriteLine("Failed to cast property: " + p.Item1.Name + " in GatewayStateExtensions at method Apply.");
                 }
             });
             // Holds the unconverted incoming values, not the converted ones written to the state.
-            var knownChanges = TagsAndPropertiesToValues.ToDictionary(k => k.Item1.Name, v => v.Item2);
+            var knownChanges = tagsAndPropertiesToValues.ToDictionary(k => k.Item1.Name, v => v.Item2);
             var existingTags = new Dictionary<GatewayTag, bool>();
             foreach (var dynamicTag in delta.Where(p => !GatewayState.TagsAndProperties.ContainsKey(p.Key)))
             {
@@ -161,8 +161,7 @@ namespace Solriren.Domain.Gateway.State
                     }
                 }
             }
-            var update = new GatewayStateDelta(knownChanges);
-            return update;
+            return new GatewayStateDelta(knownChanges);
         }
 
         /// <summary>
@@ -185,8 +184,8 @@ namespace Solriren.Domain.Gateway.State
                 GenerateDynamicTagsAndProperties(state);
             }
             (Array arr, int i) = GatewayState.DynamicTagsAndProperties[tag.Id];
-            PropertyInfo prop1 = GatewayState.ReverseArrayLookup[tag];
-            Type type = prop1.PropertyType.GetElementType();
+            PropertyInfo arrayProp = GatewayState.ReverseArrayLookup[tag];
+            Type type = arrayProp.PropertyType.GetElementType();
             object oldVal = Convert.ChangeType(arr.GetValue(i), type);
             object newVal = Convert.ChangeType(value, type);
             //Check if value changed
@@ -223,9 +222,8 @@ namespace Solriren.Domain.Gateway.State
                     {
                         lengthLabelString = "0";
                     }
-                    string lengthLabelString1 = lengthLabelString;
                     // Throws if the dependent value's text is not an integer.
-                    length = int.Parse(lengthLabelString1);
+                    length = int.Parse(lengthLabelString);
                 }
 
                 if (arrayProp != null && (arrayProp.Name == "NozzleLocX" || arrayProp.Name == "NozzleLocY"))

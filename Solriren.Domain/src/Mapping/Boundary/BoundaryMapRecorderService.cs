@@ -8,7 +8,7 @@ using Microsoft.Extensions.Options;
 
 namespace Solriren.Domain.Mapping.Boundary; using Region = Solriren.Shared.Models.Mapping.Boundaries.Region;
 
-[UnitTestCoverageExcludeAttribute("Deffered for expediency")]
+[UnitTestCoverageExcludeAttribute("Deferred for expediency")]
 public class BoundaryMapRecorderService : IBoundaryMapRecorderService
 {
     private readonly IBoundaryMapRepository repository;
@@ -104,7 +104,7 @@ public class BoundaryMapRecorderService : IBoundaryMapRecorderService
 
     public void SetRecordInternal(bool flag)
     {
-        // If changing from internal to outside, close the open egion
+        // If changing from internal to outside, close the open region
         if (recordInternal && !flag)
         {
             CloseInternalRegion();
@@ -183,7 +183,7 @@ public class BoundaryMapRecorderService : IBoundaryMapRecorderService
         // The whole recording becomes one region. Its holes are the inner no-spray areas.
         Region region = new Region
         {
-            SprayType = (int) boundaryType,
+            SprayType = boundaryType,
             Boundary = new ShapePath(boundary.Select(p => new Coordinate {X = p.x, Y = p.y}).ToList()),
             Holes = new List<ShapePath>()
         };

@@ -9,7 +9,7 @@ using Solriren.Shared.Models.Mapping.Boundaries;
 using Solriren.Shared.Models.ShapeFile;
 
 namespace Solriren.Domain.Mapping.Boundary;
-[UnitTestCoverageExcludeAttribute("Deffered for expediency")]
+[UnitTestCoverageExcludeAttribute("Deferred for expediency")]
 public class BoundaryMapService : IBoundaryMapService
 {
     private readonly ISpraySessionService spraySessionService;
@@ -87,25 +87,24 @@ public class BoundaryMapService : IBoundaryMapService
     }
     public async Task UpdateBoundary(string path, int sprayType, bool remove, BoundaryGroup group)
     {
-        BoundaryGroup aGroup = group;
         if (remove)
         {
             // Removes the path from the group passed in, which changes the caller's object.
-            aGroup.Paths.Remove(path);
+            group.Paths.Remove(path);
         }
         else
         {
             BoundaryMap boundary = await boundaryRepository.RetrieveBoundaryMap(path);
             // Only the first region's spray type is changed. Recorded maps have just one region.
-            boundary.Regions[0].SprayType = (int) sprayType;
+            boundary.Regions[0].SprayType = sprayType;
             await boundaryRepository.UpsertBoundaryMap(boundary);
-            if (!aGroup.Paths.Contains(path))
+            if (!group.Paths.Contains(path))
             {
-                aGroup.Paths.Add(path);
+                group.Paths.Add(path);
             }
         }
-        await UpdateBoundaryMaps(new HashSet<string>(aGroup.Paths), aGroup);
-        await spraySessionService.UpdateBoundaries(aGroup.Paths.ToArray());
+        await UpdateBoundaryMaps(new HashSet<string>(group.Paths), group);
+        await spraySessionService.UpdateBoundaries(group.Paths.ToArray());
     }
 
     private async Task UpdateBoundaryMaps(ISet<string> boundaryMapPaths, BoundaryGroup group)
@@ -117,10 +116,10 @@ public class BoundaryMapService : IBoundaryMapService
         int sessionOriginLon = session.GpsLongOrigin;
         // Rebuilt from scratch each time, so the Except pass below never finds anything to remove.
         currentBoundaryMap.PathRegionDictionary.Clear();
-        foreach (string bmp in boundaryMapPaths)
+        foreach (string boundaryMapPath in boundaryMapPaths)
         {
-            BoundaryMap boundaryMap = await boundaryRepository.RetrieveBoundaryMap(bmp);
-            currentBoundaryMap.PathRegionDictionary.Add(bmp, boundaryMap.Regions);
+            BoundaryMap boundaryMap = await boundaryRepository.RetrieveBoundaryMap(boundaryMapPath);
+            currentBoundaryMap.PathRegionDictionary.Add(boundaryMapPath, boundaryMap.Regions);
         }
                 
         List<string> removeList = currentBoundaryMap.PathRegionDictionary.Keys

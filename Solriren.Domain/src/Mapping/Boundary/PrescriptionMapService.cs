@@ -11,7 +11,7 @@ namespace Solriren.Domain.Mapping.Boundary;
 /// Keeps the session's current prescription map and loads it from a shape file the first time its
 /// path is used.
 /// </summary>
-[UnitTestCoverageExcludeAttribute("Deffered")]
+[UnitTestCoverageExcludeAttribute("Deferred")]
 public class PrescriptionMapService : IPrescriptionMapService
 {
     private readonly IShapeFileRepository repository;

@@ -3,7 +3,7 @@ namespace Solriren.Domain.Mapping.Prescription
     using Solriren.Shared.Attributes;
     using Solriren.Shared.Models.Mapping.Boundaries;
 
-    [UnitTestCoverageExclude("Deffered for expediency")]
+    [UnitTestCoverageExclude("Deferred for expediency")]
     public class PrescriptionMapChangedArgs
     {
         public PrescriptionMapChangedArgs(PrescriptionMap prescriptionMap)

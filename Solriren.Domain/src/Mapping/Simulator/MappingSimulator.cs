@@ -41,9 +41,9 @@ namespace Solriren.Domain.Mapping.Simulator
         /// <summary>
         /// 447.04 converts mph to mm per second, so 10 mph is 4470.4 mm/s.
         /// </summary>
-        private double SPEED => this.Mph * 447.040;
+        private double Speed => this.Mph * 447.040;
 
-        private double TURN_SPEED => TurnMph * 447.040;
+        private double TurnSpeed => TurnMph * 447.040;
 
         public MapCoordinateMessage Simulate(int delay)
         {
@@ -59,11 +59,11 @@ namespace Solriren.Domain.Mapping.Simulator
         private void MoveTractor(int delay)
         {
             double seconds = (1.0 * delay) / 1000.0;
-            double distance = this.SPEED * seconds;
+            double distance = this.Speed * seconds;
 
             if (this.turning)
             {
-                distance = this.TURN_SPEED * seconds;
+                distance = this.TurnSpeed * seconds;
                 this.turnDistance += distance;
 
                 // 94247.78 is the length of a 30 m radius half circle (pi times 30000), so theta

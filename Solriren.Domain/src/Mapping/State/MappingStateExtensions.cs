@@ -6,7 +6,7 @@ namespace Solriren.Domain.Mapping.State
     using System.Collections.Generic;
     using System.Linq;
 
-    [UnitTestCoverageExclude("Defered for expedency.")]
+    [UnitTestCoverageExclude("Deferred for expediency.")]
     public static class MappingStateExtensions
     {
         /// <summary>

@@ -37,5 +37,5 @@ public interface IEventLogService
     /// <summary>
     /// Returns the gateway system errors recorded for the given zone key and spray session.
     /// </summary>
-    Task<List<Error>> GetFieldChunkSystemErrors(string zonekey, string spraySessionId);
+    Task<List<Error>> GetFieldChunkSystemErrors(string zoneKey, string spraySessionId);
 }
