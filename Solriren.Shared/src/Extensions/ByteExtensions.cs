@@ -56,7 +56,7 @@ namespace Solriren.Shared.Extensions
             {
                 byte byteValue => new[] { byteValue },
                 sbyte sbyteValue => new[] { (byte)sbyteValue },
-                string stringValueage => Encoding.UTF8.GetBytes(stringValueage),
+                string stringValue => Encoding.UTF8.GetBytes(stringValue),
                 _ => ((byte[])GetMethods[value.GetType()].Invoke(null, new[] { value })).ToEndianness(endianness),
             };
 
@@ -94,9 +94,9 @@ namespace Solriren.Shared.Extensions
             var newBytes = bytes;
             if (Reverse(endianness))
             {
-                var Count = Math.Min(bytes.Length, TypeSizes[type]);
-                newBytes = new byte[Count];
-                Array.Copy(bytes, offset, newBytes, 0, Count);
+                var count = Math.Min(bytes.Length, TypeSizes[type]);
+                newBytes = new byte[count];
+                Array.Copy(bytes, offset, newBytes, 0, count);
                 newBytes = newBytes.Reverse().ToArray();
             }
 

@@ -206,8 +206,8 @@ namespace Solriren.Shared.Extensions
             while (bytes[offset] != 0x0D)
             {
                 var length = bytes[offset + 16];
-                var decimal_count = bytes[offset + 17];
-                if (decimal_count == 0) ++length;
+                var decimalCount = bytes[offset + 17];
+                if (decimalCount == 0) ++length;
 
                 lengths.Add(length);
 
@@ -321,7 +321,7 @@ namespace Solriren.Shared.Extensions
         /// <param name="originLat">The configured origin latitude the map should be calculated from.</param>
         /// <returns>The PrescriptionMap that is converted and content set from the associated
         /// ShapeFile values.</returns>
-        [UnitTestCoverageExclude("Deffered")]
+        [UnitTestCoverageExclude("Deferred")]
         public static PrescriptionMap ToPrescriptionMap(
             this ShapeFile shapeFile, string path, double originLong, double originLat)
         {
@@ -393,7 +393,7 @@ namespace Solriren.Shared.Extensions
         /// <param name="boundary">The map to update.</param>
         /// <param name="lat">The new latitude of the boundary point.</param>
         /// <param name="lon">The new longitude of the boundary point.</param>
-        [UnitTestCoverageExclude("Defered for expediency")]
+        [UnitTestCoverageExclude("Deferred for expediency")]
         public static void UpdateOrigin(this BoundaryMap boundary, int lat, int lon)
         {
             // 1e7;
@@ -414,9 +414,9 @@ namespace Solriren.Shared.Extensions
                     coordinate.Y += newY;
                 }
 
-                foreach (var holes in region.Holes)
+                foreach (var hole in region.Holes)
                 {
-                    foreach (var coordinate in holes.Coordinates)
+                    foreach (var coordinate in hole.Coordinates)
                     {
                         coordinate.X += newX;
                         coordinate.Y += newY;
@@ -431,7 +431,7 @@ namespace Solriren.Shared.Extensions
         /// <param name="boundary">The shape to determine if contains point.</param>
         /// <param name="point">The point to determine if in the provided boundary.</param>
         /// <returns>Whether or not the point is within the provided boundary.</returns>
-        [UnitTestCoverageExclude("Defered for expediency")]
+        [UnitTestCoverageExclude("Deferred for expediency")]
         public static bool IsPointInPolygon(this ShapePath boundary, Coordinate point)
         {
             bool result = false;
@@ -455,7 +455,7 @@ namespace Solriren.Shared.Extensions
         /// <param name="boundary">The boundary to calculate the distance to.</param>
         /// <param name="point">The point to calculate the distance to the boundary.</param>
         /// <returns>The shortest distance from the point to the boundary.</returns>
-        [UnitTestCoverageExclude("Defered for expediency")]
+        [UnitTestCoverageExclude("Deferred for expediency")]
         public static float DistanceToBoundary(this ShapePath boundary, Coordinate point)
         {
             var coords = boundary.Coordinates;

@@ -109,7 +109,7 @@ public class BoundaryMapService : IBoundaryMapService
 
     private async Task UpdateBoundaryMaps(ISet<string> boundaryMapPaths, BoundaryGroup group)
     {
-        currentBoundaryMap.boundaryGroup = group;
+        currentBoundaryMap.BoundaryGroup = group;
         SpraySession session = spraySessionService.GetCurrentSpraySession();
 
         int sessionOriginLat = session.GpsLatOrigin;

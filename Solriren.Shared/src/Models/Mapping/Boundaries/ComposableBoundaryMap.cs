@@ -9,7 +9,7 @@ namespace Solriren.Shared.Models.Mapping.Boundaries
     /// </summary>
     public class ComposableBoundaryMap
     {
-        public BoundaryGroup boundaryGroup { get; set; }
+        public BoundaryGroup BoundaryGroup { get; set; }
 
         public IDictionary<string, List<Region>> PathRegionDictionary { get; } = new Dictionary<string, List<Region>>();
 
