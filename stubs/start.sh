@@ -10,5 +10,5 @@ dotnet build Solriren.sln -v quiet -nologo
 node stubs/mongodb/server.js 27017 &
 trap 'kill $(jobs -p) 2>/dev/null' EXIT
 (cd stubs/CloudServer && dotnet run --no-build) &
-(sleep 5; cd 004_SolrirenWeb && dotnet run --no-build -- "$@") &
+(sleep 5; cd Solriren.Web && dotnet run --no-build -- "$@") &
 dotnet run --no-build --project stubs/GatewayHub
