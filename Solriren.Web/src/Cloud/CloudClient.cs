@@ -24,17 +24,17 @@ public class CloudClient : ICloudClient
     private AsyncRetryPolicy waitAndRetryPolicy;
 
     public CloudClient(IOptions<WebSettings> webSettings, ILogger<CloudClient> logger,
-        IOptions<CloudSyncJobSettings> clousSyncOptions)
+        IOptions<CloudSyncJobSettings> cloudSyncJobSettings)
     {
         apiSettings = webSettings.Value;
-        cloudSyncOptions = clousSyncOptions.Value;
+        cloudSyncOptions = cloudSyncJobSettings.Value;
         this.logger = logger;
         connection = new HubConnectionBuilder()
                 .WithUrl($"{apiSettings.CloudAppUrl}/api/hubs/cloud")
                 .AddMessagePackProtocol()
                 .Build()
             ;
-        FlipBreakerTimeSpan = clousSyncOptions.Value.BreakerTimeSpan;
+        FlipBreakerTimeSpan = cloudSyncJobSettings.Value.BreakerTimeSpan;
         // Must run after FlipBreakerTimeSpan is set, because the breaker reads it.
         DefinePolicies();
         // Not awaited, so a send made right after construction may find the connection still

@@ -6,7 +6,7 @@ using Microsoft.AspNetCore.SignalR;
 
 namespace Solriren.Web.Hubs
 {
-    [Shared.Attributes.UnitTestCoverageExcludeAttribute("Deffering for expediency")]
+    [Shared.Attributes.UnitTestCoverageExcludeAttribute("Deferring for expediency")]
     public class BoundaryMapWebSocketHub : Hub
     {
         private readonly IBoundaryMapService boundaryMapService;

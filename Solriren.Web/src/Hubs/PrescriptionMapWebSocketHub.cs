@@ -5,7 +5,7 @@ using Solriren.Shared.Models.Mapping.Boundaries;
 
 namespace Solriren.Web.Hubs
 {
-    [Shared.Attributes.UnitTestCoverageExcludeAttribute("Deffered")]
+    [Shared.Attributes.UnitTestCoverageExcludeAttribute("Deferred")]
     public class PrescriptionMapWebSocketHub : Hub
     {
         #region Private Members

@@ -77,9 +77,9 @@ public class EventLogService : IEventLogService, IGatewaySubscriber
         }
     }
 
-    public async Task<List<Error>> GetFieldChunkSystemErrors(string zonekey, string spraySessionId)
+    public async Task<List<Error>> GetFieldChunkSystemErrors(string zoneKey, string spraySessionId)
     {
-        return (await repository.FindError(zonekey, spraySessionId)).Select(e => e.ToError()).ToList();
+        return (await repository.FindError(zoneKey, spraySessionId)).Select(e => e.ToError()).ToList();
     }
 
     private Error NewError(string flag) => new()
